@@ -1,0 +1,11 @@
+namespace TorsaRix.Enums
+{
+    /// <summary>
+    /// Whether the money operation form opens for general money or for salary.
+    /// </summary>
+    public enum EnOpenUCMoneyOperation
+    {
+        ForMoney,
+        ForSalary
+    }
+}

@@ -41,6 +41,16 @@ namespace TorsaRix.Enums
         [Display(Name = "Global", ResourceType = typeof(int))]
         BartenderThresholdAmount = 27,
         [Display(Name = "Global", ResourceType = typeof(bool))]
-        IsUseAudioAudit = 28
+        IsUseAudioAudit = 28,
+        [Display(Name = "Local", ResourceType = typeof(bool))]
+        bPrintServingMode = 29,
+        [Display(Name = "Local", ResourceType = typeof(bool))]
+        bUsbCashdrawer = 30,
+        [Display(Name = "Local", ResourceType = typeof(int))]
+        iPrintKitchenPageNum = 31,
+        [Display(Name = "Local", ResourceType = typeof(string))]
+        CashdrawerListenPort = 32,
+        [Display(Name = "Local", ResourceType = typeof(string))]
+        PrinterType = 33
     }
 }

@@ -127,7 +127,7 @@ public class BaseOperation : XPObject {
             // empty string.
             return TypeOperation switch {
                 EnTypeOperation.GoodsPayment => Supplier?.Name,
-                EnTypeOperation.GoodsWriteOff => Supplier?.Name,
+                EnTypeOperation.GoodsDelivery => Supplier?.Name,
                 EnTypeOperation.GoodsTransfer when MainOperation is not null => MainOperation.BarName?.Name + " → " + this.BarName?.Name,
                 EnTypeOperation.GoodsTransfer when MainOperation is null => string.IsNullOrWhiteSpace(Note) ? BarName?.Name + " → …" : Note.Trim(),
                 EnTypeOperation.MoneyExpenses => Expenses?.Name,

@@ -1,4 +1,3 @@
-using TorsaRix.Abstract;
 using DevExpress.Xpo;
 
 namespace TorsaRix.XPO;

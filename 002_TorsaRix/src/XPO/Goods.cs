@@ -1,4 +1,3 @@
-using TorsaRix.Abstract;
 using TorsaRix.Helpers;
 using DevExpress.Xpo;
 using System.ComponentModel.DataAnnotations;

@@ -1,0 +1,2 @@
+// Stands in for the core service: starts the loopback server (see CoreServiceHost).
+CoreService.CoreServiceHost.Create(args).Run();

@@ -1,0 +1,63 @@
+// Stands in for System.Drawing.Font, Brush, Brushes and Graphics (System.Drawing.Common) as the USB printing calls them.
+using System.Text;
+
+namespace System.Drawing
+{
+    /// <summary>
+    /// A font by family name and size in points.
+    /// </summary>
+    public sealed class Font
+    {
+        public Font(string familyName, float emSize)
+        {
+            Name = familyName;
+            Size = emSize;
+        }
+
+        public string Name { get; }
+
+        public float Size { get; }
+    }
+
+    /// <summary>
+    /// A brush of one colour.
+    /// </summary>
+    public sealed class Brush
+    {
+        internal Brush(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color { get; }
+    }
+
+    /// <summary>
+    /// The predefined brushes.
+    /// </summary>
+    public static class Brushes
+    {
+        public static Brush Black { get; } = new Brush(Color.Black);
+    }
+
+    /// <summary>
+    /// The drawing surface of a printed page. Text drawn on it goes to the page's text, one line per
+    /// DrawString call, in the order of the calls.
+    /// </summary>
+    public sealed class Graphics
+    {
+        private readonly StringBuilder _text;
+
+        internal Graphics(StringBuilder text)
+        {
+            _text = text;
+        }
+
+        public void DrawString(string s, Font font, Brush brush, float x, float y)
+        {
+            ArgumentNullException.ThrowIfNull(font);
+            ArgumentNullException.ThrowIfNull(brush);
+            _text.Append(s).Append('\n');
+        }
+    }
+}

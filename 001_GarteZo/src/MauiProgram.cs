@@ -71,7 +71,7 @@ namespace GarteZo
                 options.ResourcesPath = string.Empty;
             });
             builder.Services.AddDevExpressBlazor();
-            builder.Services.AddScoped<TorsaRix.Helpers.ISettings, GarteZo.Helpers.SettingsService>();
+            builder.Services.AddScoped<TorsaRix.Helpers.ISettings, GarteZo.Services.SettingsService>();
             builder.Services.AddSingleton<ISaleAudioRecorder, SaleAudioRecorder>();
             builder.Services.AddDevExpressBlazor((options) => { options.ShowValidationIcon = true; });
 

@@ -38,7 +38,7 @@ namespace GarteZo.Helpers
                 using var uow = ConnectionHelper.GetLocalUnitOfWork();
                 // Sales are sent oldest first by Date; the other exports send in whatever order
                 // the query returns.
-                var orders = uow.Query<BaseOperation>().Where(x => x.TypeOperation == EnTypeOperation.Sale).OrderBy(x => x.Date);
+                var orders = uow.Query<BaseOperation>().Where(x => x.TypeOperation == EnTypeOperation.GoodsSale).OrderBy(x => x.Date);
 
                 foreach (var item in orders)
                 {
@@ -143,10 +143,10 @@ namespace GarteZo.Helpers
                 // Money operations are every BaseOperation except these types; Sale goes through
                 // ExportSaleOperation instead, so the two exports never pick up the same record.
                 var excludeList = new List<EnTypeOperation>{
-                    EnTypeOperation.Unknown,
-                    EnTypeOperation.Inventory,
-                    EnTypeOperation.Sale,
-                    EnTypeOperation.ExpensesGoods };
+                    EnTypeOperation.GoodsDelivery,
+                    EnTypeOperation.GoodsTransfer,
+                    EnTypeOperation.GoodsSale,
+                    EnTypeOperation.GoodsClear };
                 // A type added to EnTypeOperation later is exported as money unless it is listed
                 // above.
                 var orders = uow.Query<BaseOperation>().Where(x => !excludeList.Contains(x.TypeOperation));
@@ -214,7 +214,7 @@ namespace GarteZo.Helpers
                         BaseOperationDTO = new BaseOperationDTO
                         {
                             Date = baseOperation.Date,
-                            TypeOperation = EnTypeOperation.Sale,
+                            TypeOperation = EnTypeOperation.GoodsSale,
                             BarNameOid = baseOperation.BarName.Oid,
                             ClientsOid = baseOperation.Clients?.Oid,
                             Sum = baseOperation.Sum,

@@ -156,7 +156,7 @@ namespace GarteZo.Components.Layout
         {
             // OpenMode must be set before the popup becomes visible, because UCMoneyOperation may
             // read the shared mode when it builds itself.
-            CommonAppHelper.OpenMode = TorsaRix.Enums.EnOpenMode.Operation; isUCMoneyOperationShow = true;
+            CommonAppHelper.OpenMode = TorsaRix.Enums.EnOpenMode.Add; isUCMoneyOperationShow = true;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -227,7 +227,8 @@ namespace GarteZo.Components.Pages
             if (barName is null)
                 return;
 
-            settings.SetSettingValue(EnSettingName.iBarNameOid, barName.Oid);
+            settings.SetSettingValue(EnSettingName.BarNameOid, barName.Oid);
+            CommonAppHelper.BarNameOid = barName.Oid;
             settings.SetSettingValue(EnSettingName.bPrintServingMode, true);
             settings.SetSettingValue(EnSettingName.bUsbCashdrawer, true);
             settings.SetSettingValue(EnSettingName.iPrintKitchenPageNum, 3);

@@ -1,6 +1,5 @@
 using GarteZo.Helpers;
 using GarteZo.Models;
-using GarteZo.Native;
 using GarteZo.Services;
 using TorsaRix.Enums;
 using TorsaRix.Helpers;
@@ -384,7 +383,7 @@ namespace GarteZo.Components.Pages.Bar
                         Date = DateTime.Now,
                         Clients = clients,
                         Sum = discountedAmount,
-                        TypeOperation = EnTypeOperation.Sale,
+                        TypeOperation = EnTypeOperation.GoodsSale,
                         IsCard = isCard,
                         IsCashBack = isCashBack
                     };

@@ -314,11 +314,11 @@ namespace GarteZo.Components.Pages.Bar
             await base.OnInitializedAsync();
 
             uow = ConnectionHelper.GetLocalUnitOfWork();
-            _isSugarRequired = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.isSugarRequired);
-            _isSyropRequired = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.isSyropRequired);
-            _isUSBPrinter = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.isUSBPrinter);
-            _printer = settings.GetSettingValue<string>(TorsaRix.Enums.EnSettingName.printer);
-            _printSpaceCount = settings.GetSettingValue<int>(TorsaRix.Enums.EnSettingName.printSpaceCount);
+            _isSugarRequired = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.IsSugarRequired);
+            _isSyropRequired = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.IsSyropRequired);
+            _isUSBPrinter = settings.GetSettingValue<bool>(TorsaRix.Enums.EnSettingName.IsUSBPrinter);
+            _printer = settings.GetSettingValue<string>(TorsaRix.Enums.EnSettingName.Printer);
+            _printSpaceCount = settings.GetSettingValue<int>(TorsaRix.Enums.EnSettingName.PrintSpaceCount);
             // The printer list must be filled before the first render so the printer combo box can
             // show the stored name.
             RefreshBLEList();
@@ -510,7 +510,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 if (_isSugarRequired == value) return;
                 _isSugarRequired = value;
-                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.isSugarRequired, value);
+                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.IsSugarRequired, value);
                 CommonAppHelper.IsSugarRequired = value;
             }
         }
@@ -522,7 +522,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 if (_isSyropRequired == value) return;
                 _isSyropRequired = value;
-                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.isSyropRequired, value);
+                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.IsSyropRequired, value);
                 CommonAppHelper.IsSyropRequired = value;
             }
         }
@@ -534,7 +534,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 if (_isUSBPrinter == value) return;
                 _isUSBPrinter = value;
-                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.isUSBPrinter, value);
+                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.IsUSBPrinter, value);
                 CommonAppHelper.IsUSBPrinter = value;
             }
         }
@@ -546,7 +546,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 if (_printer == value) return;
                 _printer = value;
-                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.printer, value);
+                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.Printer, value);
                 CommonAppHelper.Printer = value;
             }
         }
@@ -558,7 +558,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 if (_printSpaceCount == value) return;
                 _printSpaceCount = value;
-                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.printSpaceCount, value);
+                settings.SetSettingValue(TorsaRix.Enums.EnSettingName.PrintSpaceCount, value);
                 CommonAppHelper.PrintSpaceCount = value;
             }
         }
@@ -606,7 +606,8 @@ namespace GarteZo.Components.Pages.Bar
                 return;
             }
 
-            settings.SetSettingValue(TorsaRix.Enums.EnSettingName.BarId, barName.Oid);
+            settings.SetSettingValue(TorsaRix.Enums.EnSettingName.BarNameOid, barName.Oid);
+            CommonAppHelper.BarNameOid = barName.Oid;
             isPopupVisible = false;
             isLoadingPanelVisible = true;
             await InvokeAsync(StateHasChanged);

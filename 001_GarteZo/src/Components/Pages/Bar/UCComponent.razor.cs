@@ -1,7 +1,6 @@
 using GarteZo.Helpers;
 using GarteZo.Models;
 using TorsaRix.Helpers;
-using TorsaRix.ViewModels;
 using TorsaRix.XPO;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;

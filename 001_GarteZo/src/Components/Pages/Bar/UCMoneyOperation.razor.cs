@@ -69,17 +69,17 @@ public class UCMoneyOperation : ComponentBase, IDisposable
         listTypeOperation = EnumHelper.GetListMoneyOperation();
         // These types are removed from the picker, but existing operations of these types can
         // still be opened in edit mode and their staff name shown by the switch below.
-        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.LoanStaff);
-        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.AdvancePayment);
-        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.OfriReceived);
-        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.LoanPayment);
-        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.OwnNeeds);
+        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.SalaryMoneyLoss);
+        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.MoneyInputMorning);
+        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.SalaryBonus);
+        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.SalaryPenalty);
+        listTypeOperation.RemoveAll(x => (EnTypeOperation)x.Type == EnTypeOperation.MoneyGoodsPlus);
 
         uowL = ConnectionHelper.GetLocalUnitOfWork();
 
         // OpenMode decides whether a new operation is built in uowL or an existing one is loaded
         // in a separate uow.
-        if (CommonAppHelper.OpenMode == EnOpenMode.New)
+        if (CommonAppHelper.OpenMode == EnOpenMode.Add)
             CreateNew();
         else EditCurrent();
 
@@ -133,20 +133,20 @@ public class UCMoneyOperation : ComponentBase, IDisposable
         // suppliers, expense items, and staff for every other listed type.
         switch (selectedBaseOperation.TypeOperation)
         {
-            case EnTypeOperation.GetFromSupplier:
+            case EnTypeOperation.GoodsPayment:
                 tmpTextContractor = selectedBaseOperation.Supplier?.Name;
                 break;
-            case EnTypeOperation.ExpenseFromTurnover:
+            case EnTypeOperation.MoneyExpenses:
                 tmpTextContractor = selectedBaseOperation.Expenses?.Name;
                 break;
-            case EnTypeOperation.WithdrawalMoney:
-            case EnTypeOperation.Payroll:
-            case EnTypeOperation.ExpenseOther:
-            case EnTypeOperation.LoanStaff:
-            case EnTypeOperation.LoanPayment:
-            case EnTypeOperation.WithdrawalFromCash:
-            case EnTypeOperation.IntroductionIntoCash:
-            case EnTypeOperation.AdvancePayment:
+            case EnTypeOperation.SalaryAdvance:
+            case EnTypeOperation.Salary:
+            case EnTypeOperation.SalaryAdvanceBank:
+            case EnTypeOperation.SalaryMoneyLoss:
+            case EnTypeOperation.SalaryPenalty:
+            case EnTypeOperation.MoneyOutput:
+            case EnTypeOperation.MoneyInput:
+            case EnTypeOperation.MoneyInputMorning:
                 tmpTextContractor = selectedBaseOperation.Staff?.Name;
                 break;
             // Types not listed here show an empty contractor text, which CreateOperation treats as
@@ -182,7 +182,7 @@ public class UCMoneyOperation : ComponentBase, IDisposable
         // switches to staff or expenses.
         listContractor.Clear();
 
-        if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.GetFromSupplier)
+        if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.GoodsPayment)
         {
             kontragentName = L["MoneyOp_KontrSupplier"].Value ?? string.Empty;
             // Contractors are loaded through the operation's own session so the chosen object
@@ -191,7 +191,7 @@ public class UCMoneyOperation : ComponentBase, IDisposable
             foreach (var scrap in suppliers.OrderBy(x => x.Name))
                 listContractor.Add(scrap);
         }
-        else if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.ExpenseFromTurnover)
+        else if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.MoneyExpenses)
         {
             kontragentName = L["MoneyOp_KontrExpense"].Value ?? string.Empty;
             var expenses = new XPCollection<Expenses>(selectedBaseOperation.Session, CriteriaOperator.Parse("IsActive == true"));

@@ -64,7 +64,7 @@ public partial class UCOpenDay : IDisposable
             BaseOperation bo = new BaseOperation(uow);
             bo.BarName = barName;
             bo.Date = DateTime.Now;
-            bo.TypeOperation = EnTypeOperation.OpenCloseDay;
+            bo.TypeOperation = EnTypeOperation.MoneyInputMorning;
             bo.Staff = staff;
             bo.Sum = sum;
 

@@ -17,6 +17,7 @@ HostRoot.Attach(window);
 
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
 builder.WebHost.UseStaticWebAssets();
+builder.Logging.AddFilter("Microsoft", LogLevel.Warning);
 if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5090");
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();

@@ -7,7 +7,7 @@ using TorsaRix.XPO;
 namespace GarteZo.Tests;
 
 /// <summary>TorsaRix's persistent classes on a fresh temporary database per test, as the app uses them.</summary>
-[Collection("LocalDatabase")]
+[Collection("App")]
 public sealed class TorsaRixXpoTests : IDisposable
 {
     readonly string path = Path.Combine(Path.GetTempPath(), $"torsarix-{Guid.NewGuid():N}.db");

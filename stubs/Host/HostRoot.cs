@@ -1,5 +1,6 @@
 // Part of the start (stands in for the Windows head): the interactive root that renders the
-// BlazorWebView's root component, rebuilt in the browser when the window's page is replaced.
+// BlazorWebView's root component, rebuilt in the browser when the window's page is replaced; addresses
+// outside the app go to the launcher.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.WebView.Maui;
@@ -34,7 +35,26 @@ namespace GarteZo.Host
             };
         }
 
-        protected override void OnInitialized() => PageReplaced += Reload;
+        private IDisposable? externalLinks;
+
+        /// <summary>
+        /// As the Windows web view does, an address outside the app is not loaded in the page but
+        /// handed to Windows.System.Launcher.
+        /// </summary>
+        protected override void OnInitialized()
+        {
+            PageReplaced += Reload;
+            externalLinks = Navigation.RegisterLocationChangingHandler(context =>
+            {
+                var target = Navigation.ToAbsoluteUri(context.TargetLocation);
+                if (!target.AbsoluteUri.StartsWith(Navigation.BaseUri, StringComparison.OrdinalIgnoreCase))
+                {
+                    context.PreventNavigation();
+                    _ = Windows.System.Launcher.LaunchUriAsync(target);
+                }
+                return ValueTask.CompletedTask;
+            });
+        }
 
         private void Reload() => _ = InvokeAsync(() => Navigation.NavigateTo(Navigation.Uri, forceLoad: true));
 
@@ -44,7 +64,11 @@ namespace GarteZo.Host
             builder.CloseComponent();
         }
 
-        public void Dispose() => PageReplaced -= Reload;
+        public void Dispose()
+        {
+            PageReplaced -= Reload;
+            externalLinks?.Dispose();
+        }
 
         /// <summary>The application's handler: the head ends when the app asks to quit.</summary>
         private sealed class QuitHandler : Microsoft.Maui.IElementHandler

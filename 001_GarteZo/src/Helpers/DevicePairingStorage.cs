@@ -38,12 +38,13 @@ namespace GarteZo.Helpers
         }
 
         /// <summary>
-        /// Forgets the pairing (settings › reset); the next start asks for a pair code again.
+        /// Forgets the stored pairing (settings › reset); the next start asks for a pair code again.
+        /// The running session keeps its UserId, so the reset can still fetch the work points and
+        /// import for the one chosen.
         /// </summary>
         public static void Clear()
         {
             Preferences.Default.Remove(UserIdKey);
-            CommonAppHelper.UserId = string.Empty;
         }
     }
 }

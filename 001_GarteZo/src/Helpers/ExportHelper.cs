@@ -229,9 +229,8 @@ namespace GarteZo.Helpers
                 // ConfigureAwait(false) lets the rest of the method continue off the UI thread;
                 // nothing after the send needs the MAUI main thread.
                 using var resp = await CoreServiceApi.Http.SendAsync(req).ConfigureAwait(false);
-                // True is returned once SendAsync completes without throwing; the response itself
-                // is not read.
-                return true;
+                // Only a success status counts as sent; a rejected send keeps the record.
+                return resp.IsSuccessStatusCode;
             }
             catch
             {
@@ -262,7 +261,7 @@ namespace GarteZo.Helpers
                         UserId = CommonAppHelper.UserId
                     });
                 using var resp = await CoreServiceApi.Http.SendAsync(req).ConfigureAwait(false);
-                return true;
+                return resp.IsSuccessStatusCode;
             }
             catch
             {
@@ -298,7 +297,7 @@ namespace GarteZo.Helpers
                         UserId = CommonAppHelper.UserId
                     });
                 using var resp = await CoreServiceApi.Http.SendAsync(req).ConfigureAwait(false);
-                return true;
+                return resp.IsSuccessStatusCode;
             }
             catch
             {
@@ -330,7 +329,7 @@ namespace GarteZo.Helpers
                         UserId = CommonAppHelper.UserId
                     });
                 using var resp = await CoreServiceApi.Http.SendAsync(req).ConfigureAwait(false);
-                return true;
+                return resp.IsSuccessStatusCode;
             }
             catch
             {

@@ -118,11 +118,11 @@ namespace GarteZo.Helpers
             {
                 var newItems = new HashSet<string>();
 
-                // Supplier is loaded by the full reload but not here.
                 await ImportBaseCatalog("BarName");
                 await ImportBaseCatalog("Expenses");
                 await ImportBaseCatalog("GoodsSyrop");
                 await ImportBaseCatalog("Staff");
+                await ImportBaseCatalog("Supplier");
 
                 await ImportClients();
                 await ImportGoodsGroup();

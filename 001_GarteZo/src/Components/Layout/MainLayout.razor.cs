@@ -114,6 +114,7 @@ namespace GarteZo.Components.Layout
             // never sit over the error dialog.
             var (hasErrors, errors) = await GarteZo.Helpers.ImportHelper.ReloadAllBaseTablesFullAsync();
             isProgressVisible = false;
+            StateHasChanged();
             if (hasErrors)
             {
                 // Shows the first error only. If the list is empty, the generic localized message

@@ -265,7 +265,7 @@ namespace GarteZo.Components.Pages.Bar
                 // Only one matching promotion is used. The goods group and this bar must both be
                 // linked to it, or the full price stays.
                 var criteria = CriteriaOperator.Parse("DayOfWeek == ? AND ? between (From, To) AND IsActive = 1",
-                (int)DateTime.Now.DayOfWeek, currentTotalHours);
+                DateTime.Now.DayOfWeek == DayOfWeek.Sunday ? (int)EnDayOfWeek.Sunday : (int)DateTime.Now.DayOfWeek, currentTotalHours);
                 var actionHappyHours = uow.FindObject<ActionHappyHours>(criteria);
                 if (actionHappyHours is not null &&
                     actionHappyHours.XPCGoodsGroup.Any(x => x.GoodsGroup.Oid == goodsPrice.Goods.GoodsGroup.Oid) &&

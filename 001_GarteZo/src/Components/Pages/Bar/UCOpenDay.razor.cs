@@ -55,11 +55,13 @@ public partial class UCOpenDay : IDisposable
     void CreateOperation()
     {
         var barName = CommonAppHelper.GetCurrentBarName(uow);
-        // The per-day guard matches on the calendar date of Date and the current bar, so a second
-        // save on the same day for this bar records nothing, yet the form still resets and OnSaved
-        // still fires.
-        var itemOpenOperation = uow.FindObject<BaseOperation>(CriteriaOperator.Parse("GetDate(Date) == ? AND BarName == ?", DateTime.Today, barName));
-        if (itemOpenOperation == null)
+        // The per-day guard matches an opening on the calendar date of Date and the current bar
+        // (and, as the export deletes it locally, the day of the last opening kept in the
+        // preferences), so a second save on the same day for this bar records nothing, yet the form
+        // still resets and OnSaved still fires.
+        var openedKey = $"galsaren_open_day_{barName?.Oid}";
+        var itemOpenOperation = uow.FindObject<BaseOperation>(CriteriaOperator.Parse("GetDate(Date) == ? AND BarName == ? AND TypeOperation == ?", DateTime.Today, barName, EnTypeOperation.MoneyInputMorning));
+        if (itemOpenOperation == null && Preferences.Default.Get(openedKey, "") != DateTime.Today.ToString("yyyy-MM-dd"))
         {
             BaseOperation bo = new BaseOperation(uow);
             bo.BarName = barName;
@@ -78,11 +80,13 @@ public partial class UCOpenDay : IDisposable
                 workTime.Date = DateTime.Today.Date;
                 workTime.Staff = staff;
                 workTime.WorkHours = (EnWorkHours)Convert.ToInt32(selectedHours);
+                workTime.LocalGuid = Guid.NewGuid();
             }
 
             // One commit stores the opening and any new work time together, and it runs before the
             // exports are queued.
             uow.CommitChanges();
+            Preferences.Default.Set(openedKey, DateTime.Today.ToString("yyyy-MM-dd"));
 
             NetworkOutboxHelper.TryEnqueueExport(() => ExportHelper.ExportMoney(), "ExportMoneyAfterOpenDay");
             NetworkOutboxHelper.TryEnqueueExport(() => ExportHelper.ExportWorkTime(), "ExportWorkTimeAfterOpenDay");

@@ -76,19 +76,21 @@ namespace GarteZo.Components.Pages.Bar
         {
             if (selectedBarName != null && selectedStaff != null && selectedHours != null)
             {
-                // Only one entry is allowed per staff member per day. If one exists, nothing is
-                // saved and the selections stay as they are.
+                // Only one entry is allowed per staff member per day. If one exists (locally, or in
+                // today's list, which keeps the ones already exported and deleted locally), nothing
+                // is saved and the selections stay as they are.
                 WorkTime wt = uow.FindObject<WorkTime>(CriteriaOperator.Parse(
                     "GetDate(Date) == ? AND Staff == ?", DateTime.Today.Date, selectedStaff));
 
-                if (wt == null)
+                if (wt == null && lstWorkTime.All(x => x.Staff != selectedStaff.Name))
                 {
                     wt = new WorkTime(uow)
                     {
                         BarName = selectedBarName,
                         Date = DateTime.Today.Date,
                         Staff = selectedStaff,
-                        WorkHours = (EnWorkHours)Convert.ToInt32(selectedHours)
+                        WorkHours = (EnWorkHours)Convert.ToInt32(selectedHours),
+                        LocalGuid = Guid.NewGuid()
                     };
 
                     // The commit comes before queuing the export, so the export can read the new

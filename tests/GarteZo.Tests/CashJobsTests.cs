@@ -1,0 +1,263 @@
+using System.Text.Json.Nodes;
+using Bunit;
+using CoreService;
+using DevExpress.Xpo;
+using GarteZo.Components.Layout;
+using GarteZo.Helpers;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using TorsaRix.Enums;
+using TorsaRix.Helpers;
+using TorsaRix.XPO;
+
+namespace GarteZo.Tests;
+
+/// <summary>
+/// The cash jobs opened as popups from the layout's menu 'Главная': money operation, money journal,
+/// goods receipt, open shift, staff registration and close shift, against the core-service stand-in.
+/// </summary>
+[Collection("App")]
+public sealed class CashJobsTests(AppFixture app)
+{
+    private static readonly HttpClient Http = new();
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task MoneyOperationRefusesZeroSumThenSendsExpense()
+    {
+        await FreshAsync();
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx, "Денежная операция");
+        Pick(cut, 1, "Затраты");
+        Pick(cut, 2, "Вода");
+        cut.Find(".dxs-popup input[type=text]:not([disabled])").Change("бутыли");
+        cut.Find(".dxs-popup input[type=number]").Change("0");
+        Save(cut);
+        Assert.Single(cut.FindAll(".dxs-popup"));
+
+        cut.Find(".dxs-popup input[type=number]").Change("150");
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+        await UntilAsync(async () => (await CoreAsync("/api/money/list?barNameOid=1")).Count == 1);
+        var op = (await CoreAsync("/api/money/list?barNameOid=1"))[0]!;
+        Assert.Equal((int)EnTypeOperation.MoneyExpenses, (int)op["typeOperation"]!);
+        Assert.Equal(("Вода", 150m, "бутыли"), ((string)op["contractor"]!, (decimal)op["sum"]!, (string)op["note"]!));
+        // Sent rows leave the local outbox.
+        await UntilAsync(() => Task.FromResult(LocalCount<BaseOperation>() == 0));
+    }
+
+    [Fact]
+    public async Task MoneyJournalFallsBackToLocalRowsAndDeletesOnServer()
+    {
+        await FreshAsync();
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx);
+        await app.StopCoreAsync();
+        try
+        {
+            Record(cut, "Ввод денег", "Петров Олег", "1000");
+            Record(cut, "Зарплата", "Иванова Анна", "300");
+            Menu(cut, "Журнал операций");
+            cut.WaitForAssertion(() => Assert.Contains("Σ 1300", cut.Find(".dxs-popup tfoot").TextContent), Wait);
+            DeleteFirstRow(cut);
+            cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".dxs-popup tbody tr")), Wait);
+            Assert.Contains("Иванова Анна", cut.Find(".dxs-popup tbody").TextContent);
+            Assert.Equal(1, LocalCount<BaseOperation>());
+            cut.Find(".dxs-popup-close").Click();
+        }
+        finally
+        {
+            await app.StartCoreAsync();
+        }
+
+        await UntilAsync(async () => { await ExportHelper.ExportMoney(); return LocalCount<BaseOperation>() == 0; });
+        Menu(cut, "Журнал операций");
+        cut.WaitForAssertion(() => Assert.Contains("Σ 300", cut.Find(".dxs-popup tfoot").TextContent), Wait);
+        DeleteFirstRow(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup tbody tr")), Wait);
+        Assert.Empty(await CoreAsync("/api/money/list?barNameOid=1"));
+    }
+
+    [Fact]
+    public async Task GoodsReceiptTintsGroupsAndPostsNonZeroLines()
+    {
+        await FreshAsync();
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx, "Приход товара");
+        cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll(".dxs-popup tbody tr").Count), Wait);
+        Assert.Equal("row-green-item", Row(cut, "Кофе в зёрнах").ClassName);
+        Assert.Equal("row-pink-item", Row(cut, "Молоко 3,2 %").ClassName);
+        Assert.True(string.IsNullOrEmpty(Row(cut, "Стаканы 250 мл").ClassName));
+        foreach (var (name, amount) in new[] { ("Кофе в зёрнах", "5"), ("Молоко 3,2 %", "12"), ("Стаканы 250 мл", "0") })
+        {
+            Row(cut, name).Children[1].Click();
+            cut.Find(".dxs-popup tbody input").Input(amount);
+            cut.Find(".dxs-popup tbody input").Blur();
+        }
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+        var receipt = Assert.Single(await CoreAsync("/api/components/receipts?x=0"))!;
+        Assert.Equal(1, (int)receipt["barNameOid"]!);
+        var lines = receipt["listComponentDTO"]!.AsArray().Select(l => ((int)l!["oid"]!, (int)l["amount"]!));
+        Assert.Equal(new[] { (3, 5), (1, 12) }, lines);
+    }
+
+    [Fact]
+    public async Task OpenShiftRecordsMorningSumAndShiftOnceADay()
+    {
+        await FreshAsync();
+        Microsoft.Maui.Storage.Preferences.Default.Remove("galsaren_open_day_1");
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx, "Открыть смену");
+        cut.Find(".dxs-popup input[type=number]").Change("2000");
+        Pick(cut, 0, "Петров Олег");
+        Pick(cut, 1, "Полсмены");
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+        await UntilAsync(async () => MorningOps().Count == 1 && (await CoreAsync("/api/worktime/list?barNameOid=1")).Count == 1);
+        Assert.Equal((1, 2, 2000m), (MorningOps()[0].BarNameOid, MorningOps()[0].StaffOid, MorningOps()[0].Sum));
+        var shift = (await CoreAsync("/api/worktime/list?barNameOid=1"))[0]!;
+        Assert.Equal((2, 6), ((int)shift["staffOid"]!, (int)shift["workHours"]!));
+        await UntilAsync(() => Task.FromResult(LocalCount<BaseOperation>() + LocalCount<WorkTime>() == 0));
+
+        // A second opening the same day, after the first was sent and left the local outbox.
+        Menu(cut, "Открыть смену");
+        cut.Find(".dxs-popup input[type=number]").Change("999");
+        Pick(cut, 0, "Иванова Анна");
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+        Assert.Equal(0, LocalCount<BaseOperation>() + LocalCount<WorkTime>());
+        await ExportHelper.ExportMoney();
+        await ExportHelper.ExportWorkTime();
+        Assert.Single(MorningOps());
+        Assert.Single(await CoreAsync("/api/worktime/list?barNameOid=1"));
+    }
+
+    [Fact]
+    public async Task StaffRegistrationAddsOneShiftPerPersonAndDeletesIt()
+    {
+        await FreshAsync();
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx, "Регистрация сотрудников");
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Загрузка данных", cut.Find(".dxs-popup").TextContent), Wait);
+        Pick(cut, 0, "Сидоренко Мария");
+        Pick(cut, 1, "Полная смена");
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".dxs-popup tbody tr")), Wait);
+        await UntilAsync(async () => (await CoreAsync("/api/worktime/list?barNameOid=1")).Count == 1
+            && LocalCount<WorkTime>() == 0);
+
+        // Once a day per person, also after the first shift was sent.
+        Pick(cut, 0, "Сидоренко Мария");
+        Pick(cut, 1, "Полсмены");
+        Save(cut);
+        Assert.Single(cut.FindAll(".dxs-popup tbody tr"));
+        Assert.Equal(0, LocalCount<WorkTime>());
+        var shift = Assert.Single(await CoreAsync("/api/worktime/list?barNameOid=1"))!;
+        Assert.Equal((3, 13), ((int)shift["staffOid"]!, (int)shift["workHours"]!));
+
+        DeleteFirstRow(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup tbody tr")), Wait);
+        Assert.Empty(await CoreAsync("/api/worktime/list?barNameOid=1"));
+    }
+
+    [Fact]
+    public async Task CloseShiftSendsCountersWhenThePopupCloses()
+    {
+        await FreshAsync();
+        using var ctx = app.NewContext();
+        var cut = Layout(ctx, "Закрыть смену");
+        Assert.Contains("Кофейня на Садовой", cut.FindAll(".dxs-popup input").Select(i => i.GetAttribute("value")));
+        var values = new[] { "5000", "3000", "120", "2" };
+        for (var i = 0; i < values.Length; i++)
+            cut.FindAll(".dxs-popup input[type=number]")[i].Change(values[i]);
+        cut.Find(".dxs-popup-footer button").Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+        await UntilAsync(async () => (await CoreAsync("/api/dayclose/list?x=0")).Count == 1);
+        var close = (await CoreAsync("/api/dayclose/list?x=0"))[0]!;
+        Assert.Equal((1, 5000m, 3000m, 120, 2), ((int)close["barNameOid"]!, (decimal)close["sumCash"]!,
+            (decimal)close["sumCard"]!, (int)close["coffeCountA"]!, (int)close["coffeCountADispose"]!));
+        Assert.Equal(DateTime.Today, (DateTime)close["date"]!);
+        await UntilAsync(() => Task.FromResult(LocalCount<DayCloseOperation>() == 0));
+    }
+
+    /// <summary>A core service back at its seed, then a fresh paired database for work point 1.</summary>
+    private async Task FreshAsync()
+    {
+        await app.StopCoreAsync();
+        await app.StartCoreAsync();
+        await app.PrepareAsync(1);
+    }
+
+    private static IRenderedComponent<MainLayout> Layout(BunitContext ctx, string? item = null)
+    {
+        var cut = ctx.Render<MainLayout>(p => p.Add(x => x.Body, (RenderFragment)(_ => { })));
+        if (item != null)
+            Menu(cut, item);
+        return cut;
+    }
+
+    private static void Menu(IRenderedComponent<MainLayout> cut, string item)
+    {
+        cut.FindAll("nav button").First(b => b.TextContent.Contains("Главная")).Click();
+        cut.FindAll("li li button").First(b => b.TextContent.Contains(item)).Click();
+    }
+
+    /// <summary>Picks an option by its text in the popup's n-th combo box.</summary>
+    private static void Pick(IRenderedComponent<MainLayout> cut, int combo, string text) =>
+        cut.FindAll(".dxs-popup select")[combo].Change(cut.FindAll(".dxs-popup select")[combo]
+            .QuerySelectorAll("option").First(o => o.TextContent == text).GetAttribute("value"));
+
+    private static void Save(IRenderedComponent<MainLayout> cut) =>
+        cut.FindAll(".dxs-popup button").First(b => b.TextContent.Contains("Сохранить")).Click();
+
+    /// <summary>A money operation entered in its popup.</summary>
+    private static void Record(IRenderedComponent<MainLayout> cut, string type, string contractor, string sum)
+    {
+        Menu(cut, "Денежная операция");
+        Pick(cut, 1, type);
+        Pick(cut, 2, contractor);
+        cut.Find(".dxs-popup input[type=number]").Change(sum);
+        Save(cut);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
+    }
+
+    /// <summary>The first row's trash button, then Yes in the confirmation.</summary>
+    private static void DeleteFirstRow(IRenderedComponent<MainLayout> cut)
+    {
+        cut.Find(".dxs-popup .grid-row-btn").Click();
+        cut.WaitForElement(".dxs-messagebox .dxs-btn-primary", Wait).Click();
+    }
+
+    private static AngleSharp.Dom.IElement Row(IRenderedComponent<MainLayout> cut, string name) =>
+        cut.FindAll(".dxs-popup tbody tr").First(r => r.Children[0].TextContent == name);
+
+    private static int LocalCount<T>()
+    {
+        using var uow = ConnectionHelper.GetLocalUnitOfWork();
+        return uow.Query<T>().Count();
+    }
+
+    /// <summary>Morning sums arrive at the server but stay out of its journal, so they are read off its data.</summary>
+    private List<BaseOperationDTO> MorningOps()
+    {
+        var data = app.Core!.Services.GetRequiredService<CoreServiceData>();
+        return data.Locked(() => data.Money.Where(x => x.TypeOperation == EnTypeOperation.MoneyInputMorning).ToList());
+    }
+
+    private async Task<JsonArray> CoreAsync(string pathAndQuery)
+    {
+        using var req = new HttpRequestMessage(HttpMethod.Get, app.CoreUrl + pathAndQuery + "&userId=garte-demo");
+        req.Headers.Add("X-Api-Key", "garte-dev-key");
+        using var resp = await Http.SendAsync(req);
+        resp.EnsureSuccessStatusCode();
+        return JsonNode.Parse(await resp.Content.ReadAsStringAsync())!.AsArray();
+    }
+
+    private static async Task UntilAsync(Func<Task<bool>> condition)
+    {
+        for (var i = 0; i < 500 && !await condition(); i++)
+            await Task.Delay(20);
+        Assert.True(await condition());
+    }
+}

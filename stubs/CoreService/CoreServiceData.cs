@@ -86,16 +86,7 @@ public sealed class CoreServiceData
     public static DateTime ParseDateUpdate(string? value) =>
         DateTime.ParseExact(value ?? "", DateUpdateFormat, CultureInfo.InvariantCulture);
 
-    /// <summary>
-    /// Now without milliseconds, the way the service stamps DateUpdate.
-    /// </summary>
-    public static DateTime NowWholeSecond()
-    {
-        var now = DateTime.Now;
-        return new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
-    }
-
-    public static string? NameOf(List<BaseCatalogDTO> list, int? oid) => list.FirstOrDefault(x => x.Oid == oid)?.Name;
+    static string? NameOf(List<BaseCatalogDTO> list, int? oid) => list.FirstOrDefault(x => x.Oid == oid)?.Name;
 
     /// <summary>
     /// A price or help document counts as changed when its goods item changed.
@@ -135,9 +126,8 @@ public sealed class CoreServiceData
         return Convert.ToHexString(stream.ToArray());
     }
 
-    public string? SettingValue(EnSettingName name) => Seed.Settings.FirstOrDefault(x => x.SettingName == name)?.Value;
-
-    int CashbackPercent => int.TryParse(SettingValue(EnSettingName.CashBackPercent), out var percent) ? percent : 0;
+    int CashbackPercent => int.TryParse(Seed.Settings.FirstOrDefault(x => x.SettingName == EnSettingName.CashBackPercent)?.Value,
+        out var percent) ? percent : 0;
 
     /// <summary>
     /// Seed balance plus, for each posted sale of the guest, the app's rule: a sale paid with
@@ -188,11 +178,16 @@ public sealed class CoreServiceData
                 dto.LocalGuid = Guid.NewGuid();
             var existing = list.FindIndex(x => x.LocalGuid == dto.LocalGuid);
             dto.Oid = existing >= 0 ? list[existing].Oid : nextOid++;
-            if (existing >= 0)
-                list[existing] = dto;
-            else
-                list.Add(dto);
+            Put(list, existing, dto);
         }
+    }
+
+    static void Put<T>(List<T> list, int existing, T item)
+    {
+        if (existing >= 0)
+            list[existing] = item;
+        else
+            list.Add(item);
     }
 
     /// <summary>
@@ -208,10 +203,7 @@ public sealed class CoreServiceData
                 return;
             if (dto.LocalGuid == Guid.Empty)
                 dto.LocalGuid = existing >= 0 ? DayCloses[existing].LocalGuid : Guid.NewGuid();
-            if (existing >= 0)
-                DayCloses[existing] = dto;
-            else
-                DayCloses.Add(dto);
+            Put(DayCloses, existing, dto);
         }
     }
 
@@ -227,10 +219,7 @@ public sealed class CoreServiceData
                 dto.LocalGuid = existing >= 0 ? WorkTimes[existing].LocalGuid : Guid.NewGuid();
             dto.BarName = NameOf(Seed.BarName, dto.BarNameOid);
             dto.Staff = NameOf(Seed.Staff, dto.StaffOid);
-            if (existing >= 0)
-                WorkTimes[existing] = dto;
-            else
-                WorkTimes.Add(dto);
+            Put(WorkTimes, existing, dto);
         }
     }
 
@@ -287,7 +276,8 @@ public sealed class CoreServiceData
         {
             if (Seed.Clients.Any(x => x.Phone == phone))
                 return (0, null);
-            var now = NowWholeSecond();
+            var now = DateTime.Now;
+            now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
             var client = new ClientsDTO
             {
                 Oid = Seed.Clients.Select(x => x.Oid).DefaultIfEmpty(0).Max() + 1,

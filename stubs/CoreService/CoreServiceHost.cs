@@ -75,9 +75,7 @@ public static class CoreServiceHost
         // E19: a seeded code gives the tenant; the code is compared without spaces and dashes.
         app.MapPost("/api/device/pair/claim", (PairClaimRequest request) =>
         {
-            var code = new string((request.Code ?? "").Where(c => !char.IsWhiteSpace(c) && c != '-').ToArray()).ToUpperInvariant();
-            if (code.Length == 0)
-                return Results.Json(new DevicePairClaimResult { Error = "Введите код подключения." }, statusCode: 400);
+            var code = new string((request.Code ?? "").Where(c => !char.IsWhiteSpace(c) && c != '-').ToArray());
             if (!seed.PairCodes.Any(x => string.Equals(x, code, StringComparison.OrdinalIgnoreCase)))
                 return Results.Json(new DevicePairClaimResult { Error = "Код подключения не найден." }, statusCode: 404);
             app.Logger.LogInformation("Device \"{Device}\" paired with code {Code}", request.DeviceName, code);
@@ -99,8 +97,7 @@ public static class CoreServiceHost
                 : Import(userId, dateUpdate, since => list.Where(x => CoreServiceData.ParseDateUpdate(x.DateUpdate) > since));
         });
         app.MapGet("/api/import/clients", (string? dateUpdate, string? userId) =>
-            Import(userId, dateUpdate, since => seed.Clients.Where(x => x.DateUpdate > since).ToList()
-                .Select(x => { x.CashBack = data.CashbackBalance(x); return x; })));
+            Import(userId, dateUpdate, since => seed.Clients.Where(x => x.DateUpdate > since)));
         app.MapGet("/api/import/goodsgroup", (string? dateUpdate, string? userId) =>
             Import(userId, dateUpdate, since => seed.GoodsGroup.Where(x => CoreServiceData.ParseDateUpdate(x.DateUpdate) > since)));
         app.MapGet("/api/import/goods", (string? dateUpdate, string? userId) =>
@@ -126,44 +123,25 @@ public static class CoreServiceHost
                 .Select(x => new GoodsImageDTO { Oid = x.Row.Oid, Goods = x.Row.Goods, Hex = CoreServiceData.DocxHex(x.Row.Text), DateUpdate = Stamp(x.Date) })));
         app.MapGet("/api/import/actionhappyhours", (string? userId) => Import(userId, null, _ => seed.ActionHappyHours));
 
-        // E8–E11: exports. A record for a known bar is kept and answered 200.
+        // E8–E11, E17: exports. A valid record is kept and answered 200.
         bool KnownBar(int oid) => seed.BarName.Any(x => x.Oid == oid);
-        app.MapPost("/api/sale/add", (BaseOperationRequest request) =>
+        IResult Store<T>(string? userId, T? dto, Func<T, bool> valid, string required, Action<T> add) where T : class
         {
-            if (Deny(request.UserId) is { } denied)
+            if (Deny(userId) is { } denied)
                 return denied;
-            if (request.BaseOperationDTO is not { } dto || !KnownBar(dto.BarNameOid))
-                return Bad("A sale for a known bar is required.");
-            data.AddOperation(data.Sales, dto);
+            if (dto is null || !valid(dto))
+                return Bad(required);
+            add(dto);
             return Results.Ok();
-        });
-        app.MapPost("/api/money/add", (BaseOperationRequest request) =>
-        {
-            if (Deny(request.UserId) is { } denied)
-                return denied;
-            if (request.BaseOperationDTO is not { } dto || !KnownBar(dto.BarNameOid))
-                return Bad("A money operation for a known bar is required.");
-            data.AddOperation(data.Money, dto);
-            return Results.Ok();
-        });
-        app.MapPost("/api/dayclose/add", (DayCloseRequest request) =>
-        {
-            if (Deny(request.UserId) is { } denied)
-                return denied;
-            if (request.DayCloseDTO is not { } dto || !KnownBar(dto.BarNameOid))
-                return Bad("A day close for a known bar is required.");
-            data.AddDayClose(dto);
-            return Results.Ok();
-        });
-        app.MapPost("/api/worktime/add", (WorkTimeRequest request) =>
-        {
-            if (Deny(request.UserId) is { } denied)
-                return denied;
-            if (request.WorkTimeDTO is not { } dto || !KnownBar(dto.BarNameOid) || seed.Staff.All(x => x.Oid != dto.StaffOid))
-                return Bad("A shift of known staff at a known bar is required.");
-            data.AddWorkTime(dto);
-            return Results.Ok();
-        });
+        }
+        app.MapPost("/api/sale/add", (BaseOperationRequest request) => Store(request.UserId, request.BaseOperationDTO,
+            x => KnownBar(x.BarNameOid), "A sale for a known bar is required.", x => data.AddOperation(data.Sales, x)));
+        app.MapPost("/api/money/add", (BaseOperationRequest request) => Store(request.UserId, request.BaseOperationDTO,
+            x => KnownBar(x.BarNameOid), "A money operation for a known bar is required.", x => data.AddOperation(data.Money, x)));
+        app.MapPost("/api/dayclose/add", (DayCloseRequest request) => Store(request.UserId, request.DayCloseDTO,
+            x => KnownBar(x.BarNameOid), "A day close for a known bar is required.", data.AddDayClose));
+        app.MapPost("/api/worktime/add", (WorkTimeRequest request) => Store(request.UserId, request.WorkTimeDTO,
+            x => KnownBar(x.BarNameOid) && seed.Staff.Any(s => s.Oid == x.StaffOid), "A shift of known staff at a known bar is required.", data.AddWorkTime));
 
         // E12–E15: today's journals and removal by LocalGuid.
         app.MapGet("/api/money/list", (int barNameOid, string? userId) => Deny(userId) ?? Results.Json(data.TodayMoney(barNameOid)));
@@ -176,20 +154,13 @@ public static class CoreServiceHost
         // E16–E17: components and goods receipts.
         app.MapGet("/api/components/get", (string? userId) => Deny(userId) ?? Results.Json(
             seed.Components.OrderBy(x => x.Name).Select(x => new ComponentDTO { Oid = x.Oid, ComponentGroupOid = x.ComponentGroupOid, Name = x.Name })));
-        app.MapPost("/api/components/save", (ComponentInvoiceOperationDTO request) =>
-        {
-            if (Deny(request.UserId) is { } denied)
-                return denied;
-            if (!KnownBar(request.BarNameOid) || request.ListComponentDTO is not { Count: > 0 } lines
-                || lines.Any(l => seed.Components.All(c => c.Oid != l.Oid)))
-                return Bad("A receipt of known components for a known bar is required.");
-            data.Locked(() => { data.ComponentInvoices.Add(request); return 0; });
-            return Results.Ok();
-        });
+        app.MapPost("/api/components/save", (ComponentInvoiceOperationDTO request) => Store(request.UserId, request,
+            x => KnownBar(x.BarNameOid) && x.ListComponentDTO is { Count: > 0 } lines && lines.All(l => seed.Components.Any(c => c.Oid == l.Oid)),
+            "A receipt of known components for a known bar is required.", x => data.Locked(() => { data.ComponentInvoices.Add(x); return 0; })));
 
         // E18: plain text advice for the guest.
         app.MapGet("/api/ai/recommendation", (int clientsOid, string? userId) =>
-            Deny(userId) ?? (seed.Clients.FirstOrDefault(x => x.Oid == clientsOid) is { } client
+            Deny(userId) ?? (data.Locked(() => seed.Clients.FirstOrDefault(x => x.Oid == clientsOid)) is { } client
                 ? Plain(data.Recommendation(client)) : NotFound("Гость не найден.")));
 
         // E21–E23: guests.

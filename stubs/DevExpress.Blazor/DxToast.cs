@@ -8,12 +8,10 @@ namespace DevExpress.Blazor
     {
         [Inject] private ToastService Toasts { get; set; } = default!;
         [Parameter] public string? Title { get; set; }
-        [Parameter] public string? Text { get; set; }
         [Parameter] public ToastRenderStyle RenderStyle { get; set; }
         [Parameter] public ToastThemeMode ThemeMode { get; set; }
         [Parameter] public TimeSpan DisplayTime { get; set; } = TimeSpan.FromSeconds(5);
         [Parameter] public string? ProviderName { get; set; }
-        [Parameter] public string? CssClass { get; set; }
         [Parameter] public RenderFragment? ChildContent { get; set; }
 
         /// <summary>

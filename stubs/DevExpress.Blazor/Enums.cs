@@ -1,34 +1,34 @@
 // Stand-in for DevExpress Blazor's enums and mask constants: the members the pages use.
 namespace DevExpress.Blazor
 {
-    public enum SizeMode { Small, Medium, Large }
-    public enum ButtonRenderStyle { Primary, Secondary, Info, Link, Success, Warning, Danger, Dark, Light, None }
-    public enum ButtonRenderStyleMode { Contained, Outline, Text }
-    public enum MessageBoxThemeMode { Auto, Light, Dark, Flat, Rounded }
-    public enum MessageBoxRenderStyle { Primary, Secondary, Info, Success, Warning, Danger, Outline }
+    public enum SizeMode { Medium, Large }
+    public enum ButtonRenderStyle { Primary, Link, Danger }
+    public enum ButtonRenderStyleMode { Contained }
+    public enum MessageBoxThemeMode { Light, Flat, Rounded }
+    public enum MessageBoxRenderStyle { Secondary, Outline }
     public enum DataEditorClearButtonDisplayMode { Auto, Never }
-    public enum ListSearchMode { Default, None, AutoSearch }
-    public enum ListSearchFilterCondition { StartsWith, Contains }
+    public enum ListSearchMode { None, AutoSearch }
+    public enum ListSearchFilterCondition { Contains }
 
     /// <summary>
     /// OnLostFocus passes the value on when the input loses focus, OnInput on every keystroke.
     /// </summary>
     public enum BindValueMode { OnLostFocus, OnInput }
-    public enum GridEditMode { EditForm, EditRow, EditCell }
-    public enum GridSelectionMode { Single, Multiple }
-    public enum GridFilterMenuButtonDisplayMode { Default, Never, Always }
-    public enum GridColumnResizeMode { Disabled, NextColumn, ColumnsContainer }
+    public enum GridEditMode { EditForm, EditCell }
+    public enum GridSelectionMode { Single }
+    public enum GridFilterMenuButtonDisplayMode { Always }
+    public enum GridColumnResizeMode { NextColumn }
     public enum GridSummaryItemType { Sum }
-    public enum GridElementType { DataRow, DataCell, HeaderCell }
-    public enum ToastRenderStyle { Primary, Info, Success, Warning, Danger }
-    public enum ToastThemeMode { Dark, Light, Universal }
+    public enum GridElementType { DataRow }
+    public enum ToastRenderStyle { Primary, Success }
+    public enum ToastThemeMode { Universal }
     public enum VerticalEdge { Top, Bottom }
     public enum CaptionPosition { Horizontal, Vertical }
-    public enum ItemPosition { Start, Center, End }
-    public enum MenuCollapseItemToIconMode { Never, Sequentially, All }
-    public enum Orientation { Horizontal, Vertical }
-    public enum MenuDisplayMode { Auto, Desktop, Mobile }
-    public enum ProgressBarType { Horizontal, Vertical, Circular }
+    public enum ItemPosition { Start }
+    public enum MenuCollapseItemToIconMode { Sequentially }
+    public enum Orientation { Horizontal }
+    public enum MenuDisplayMode { Desktop }
+    public enum ProgressBarType { Horizontal }
 
     /// <summary>
     /// Date masks as .NET format strings.

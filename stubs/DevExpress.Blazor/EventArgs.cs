@@ -18,9 +18,6 @@ namespace DevExpress.Blazor
 
     public class MenuItemClickEventArgs : EventArgs
     {
-        public MenuItemClickEventArgs(DxMenuItem itemInfo) => ItemInfo = itemInfo;
-
-        public DxMenuItem ItemInfo { get; }
     }
 
     public class GridCustomizeEditModelEventArgs : EventArgs
@@ -48,8 +45,6 @@ namespace DevExpress.Blazor
     /// </summary>
     public class GridCommandColumnCellDisplayTemplateContext
     {
-        public required IGrid Grid { get; init; }
         public int VisibleIndex { get; init; }
-        public object? DataItem { get; init; }
     }
 }

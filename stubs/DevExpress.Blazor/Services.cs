@@ -82,7 +82,7 @@ namespace DevExpress.Blazor
 
         private Task<bool> Open(MessageBoxOptions options, bool isConfirm)
         {
-            var dialog = new OpenDialog(options ?? new MessageBoxOptions(), isConfirm,
+            var dialog = new OpenDialog(options, isConfirm,
                 new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously));
             lock (dialogs) dialogs.Add(dialog);
             Changed?.Invoke();
@@ -131,7 +131,7 @@ namespace DevExpress.Blazor
 
         private async Task HideLater(ShownToast shown, TimeSpan displayTime)
         {
-            await Task.Delay(displayTime > TimeSpan.Zero ? displayTime : TimeSpan.FromSeconds(5));
+            await Task.Delay(displayTime);
             if (!shown.Frozen)
                 Hide(shown);
         }

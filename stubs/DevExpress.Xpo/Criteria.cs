@@ -1,5 +1,5 @@
 // Stands in for DevExpress.Data.Filtering: CriteriaOperator (Parse, And, FromLambda) and the operators the code
-// builds, evaluated against objects; the simple comparisons also become SQL so a lookup reads only its rows.
+// builds or parses, evaluated against objects; the simple comparisons also become SQL so a lookup reads only its rows.
 using System.Collections;
 using System.Globalization;
 using System.Linq.Expressions;
@@ -10,15 +10,9 @@ namespace DevExpress.Data.Filtering
     public enum BinaryOperatorType
     {
         Equal,
-        NotEqual,
-        Greater,
-        Less,
         LessOrEqual,
         GreaterOrEqual,
-        Plus,
-        Minus,
-        Multiply,
-        Divide
+        Multiply
     }
 
     public enum FunctionOperatorType
@@ -113,25 +107,14 @@ namespace DevExpress.Data.Filtering
         internal override object? Evaluate(object? target)
         {
             object? a = left.Evaluate(target), b = right.Evaluate(target);
-            if (OperatorType >= BinaryOperatorType.Plus)
+            if (OperatorType == BinaryOperatorType.Multiply)
             {
-                if (a is null || b is null) return null;
-                decimal x = Convert.ToDecimal(a, CultureInfo.InvariantCulture), y = Convert.ToDecimal(b, CultureInfo.InvariantCulture);
-                return OperatorType switch
-                {
-                    BinaryOperatorType.Plus => x + y,
-                    BinaryOperatorType.Minus => x - y,
-                    BinaryOperatorType.Multiply => x * y,
-                    _ => x / y
-                };
+                return a is null || b is null ? null : Convert.ToDecimal(a, CultureInfo.InvariantCulture) * Convert.ToDecimal(b, CultureInfo.InvariantCulture);
             }
             int? c = Compare(a, b);
             return OperatorType switch
             {
                 BinaryOperatorType.Equal => c == 0,
-                BinaryOperatorType.NotEqual => c != 0,
-                BinaryOperatorType.Greater => c > 0,
-                BinaryOperatorType.Less => c < 0,
                 BinaryOperatorType.LessOrEqual => c <= 0,
                 _ => c >= 0
             };
@@ -142,9 +125,6 @@ namespace DevExpress.Data.Filtering
             string? op = OperatorType switch
             {
                 BinaryOperatorType.Equal => "=",
-                BinaryOperatorType.NotEqual => "<>",
-                BinaryOperatorType.Greater => ">",
-                BinaryOperatorType.Less => "<",
                 BinaryOperatorType.LessOrEqual => "<=",
                 BinaryOperatorType.GreaterOrEqual => ">=",
                 _ => null
@@ -154,7 +134,7 @@ namespace DevExpress.Data.Filtering
     }
 
     /// <summary>The AND of its operands.</summary>
-    public sealed class GroupOperator(params CriteriaOperator[] operands) : CriteriaOperator
+    internal sealed class GroupOperator(params CriteriaOperator[] operands) : CriteriaOperator
     {
         internal override object? Evaluate(object? target) => operands.All(o => o.Evaluate(target) is true);
 
@@ -212,23 +192,14 @@ namespace DevExpress.Data.Filtering
         }
     }
 
-    /// <summary>Collection.Max(Expr) and the other aggregates over a collection property.</summary>
-    internal sealed class AggregateOperand(OperandProperty collection, string aggregate, CriteriaOperator? operand) : CriteriaOperator
+    /// <summary>Collection.Max(Expr): the largest value of Expr over the collection's objects, or null.</summary>
+    internal sealed class MaxOperand(OperandProperty collection, CriteriaOperator operand) : CriteriaOperator
     {
         internal override object? Evaluate(object? target)
         {
-            var items = (collection.Evaluate(target) as IEnumerable)?.Cast<object>().ToList() ?? [];
-            if (aggregate.Equals("Count", StringComparison.OrdinalIgnoreCase)) return items.Count;
-            var values = items.Select(i => operand!.Evaluate(i)).Where(v => v != null).Select(v => Convert.ToDecimal(v, CultureInfo.InvariantCulture)).ToList();
-            if (values.Count == 0) return null;
-            return aggregate.ToLowerInvariant() switch
-            {
-                "max" => values.Max(),
-                "min" => values.Min(),
-                "sum" => values.Sum(),
-                "avg" => values.Average(),
-                _ => throw new NotSupportedException("Aggregate " + aggregate)
-            };
+            var values = ((collection.Evaluate(target) as IEnumerable)?.Cast<object>() ?? []).Select(operand.Evaluate)
+                .Where(v => v != null).Select(v => Convert.ToDecimal(v, CultureInfo.InvariantCulture)).ToList();
+            return values.Count == 0 ? null : values.Max();
         }
     }
 
@@ -238,8 +209,8 @@ namespace DevExpress.Data.Filtering
     }
 
     /// <summary>
-    /// Criteria language: AND, comparisons (= == != &lt;&gt; &lt; &gt; &lt;= &gt;=), value between (a, b), + - * /,
-    /// ? parameters, numbers, 'strings', true/false/null, functions (GetDate, Contains) and Collection.Aggregate(Expr).
+    /// Criteria language as the code writes it: AND, = and ==, value between (a, b), *, ? parameters, integers,
+    /// true, GetDate(Expr) and Collection.Max(Expr).
     /// </summary>
     sealed class CriteriaParser
     {
@@ -255,27 +226,13 @@ namespace DevExpress.Data.Filtering
                 char c = text[i];
                 int start = i;
                 if (char.IsWhiteSpace(c)) { i++; continue; }
-                if (char.IsLetter(c) || c == '_')
+                if (char.IsLetterOrDigit(c) || c == '_')
                 {
                     while (i < text.Length && (char.IsLetterOrDigit(text[i]) || text[i] is '_' or '.')) i++;
                 }
-                else if (char.IsDigit(c))
-                {
-                    while (i < text.Length && (char.IsDigit(text[i]) || text[i] == '.')) i++;
-                }
-                else if (c == '\'')
-                {
-                    for (i++; i < text.Length; i++)
-                    {
-                        if (text[i] != '\'') continue;
-                        if (i + 1 < text.Length && text[i + 1] == '\'') i++;
-                        else break;
-                    }
-                    i++;
-                }
                 else
                 {
-                    i += i + 1 < text.Length && text.Substring(i, 2) is "==" or "!=" or "<>" or "<=" or ">=" ? 2 : 1;
+                    i += text.AsSpan(i).StartsWith("==") ? 2 : 1;
                 }
                 tokens.Add(text[start..i]);
             }
@@ -283,9 +240,10 @@ namespace DevExpress.Data.Filtering
 
         public CriteriaOperator ParseAll()
         {
-            var result = And();
+            var operands = new List<CriteriaOperator> { Comparison() };
+            while (Accept("AND")) operands.Add(Comparison());
             if (position < tokens.Count) throw new FormatException($"Unexpected '{tokens[position]}' in criteria.");
-            return result;
+            return operands.Count == 1 ? operands[0] : new GroupOperator(operands.ToArray());
         }
 
         string? Peek => position < tokens.Count ? tokens[position] : null;
@@ -302,59 +260,25 @@ namespace DevExpress.Data.Filtering
             if (!Accept(token)) throw new FormatException($"'{token}' expected in criteria.");
         }
 
-        CriteriaOperator And()
-        {
-            var operands = new List<CriteriaOperator> { Comparison() };
-            while (Accept("AND")) operands.Add(Comparison());
-            return operands.Count == 1 ? operands[0] : new GroupOperator(operands.ToArray());
-        }
-
         CriteriaOperator Comparison()
         {
-            var left = Additive();
+            var left = Product();
             if (Accept("between"))
             {
                 Expect("(");
-                var low = Additive();
+                var low = Product();
                 Expect(",");
-                var high = Additive();
+                var high = Product();
                 Expect(")");
                 return new BetweenOperator(left, low, high);
             }
-            BinaryOperatorType? type = Peek switch
-            {
-                "=" or "==" => BinaryOperatorType.Equal,
-                "!=" or "<>" => BinaryOperatorType.NotEqual,
-                "<" => BinaryOperatorType.Less,
-                ">" => BinaryOperatorType.Greater,
-                "<=" => BinaryOperatorType.LessOrEqual,
-                ">=" => BinaryOperatorType.GreaterOrEqual,
-                _ => null
-            };
-            if (type == null) return left;
-            position++;
-            return new BinaryOperator(left, Additive(), type.Value);
+            return Accept("=") || Accept("==") ? new BinaryOperator(left, Product(), BinaryOperatorType.Equal) : left;
         }
 
-        CriteriaOperator Additive()
-        {
-            var left = Multiplicative();
-            while (Peek is "+" or "-")
-            {
-                var type = tokens[position++] == "+" ? BinaryOperatorType.Plus : BinaryOperatorType.Minus;
-                left = new BinaryOperator(left, Multiplicative(), type);
-            }
-            return left;
-        }
-
-        CriteriaOperator Multiplicative()
+        CriteriaOperator Product()
         {
             var left = Primary();
-            while (Peek is "*" or "/")
-            {
-                var type = tokens[position++] == "*" ? BinaryOperatorType.Multiply : BinaryOperatorType.Divide;
-                left = new BinaryOperator(left, Primary(), type);
-            }
+            while (Accept("*")) left = new BinaryOperator(left, Primary(), BinaryOperatorType.Multiply);
             return left;
         }
 
@@ -363,30 +287,14 @@ namespace DevExpress.Data.Filtering
             string token = Peek ?? throw new FormatException("Criteria ends too early.");
             position++;
             if (token == "?") return new OperandValue(parameters[parameterIndex++]);
-            if (token == "(")
-            {
-                var inner = And();
-                Expect(")");
-                return inner;
-            }
-            if (token[0] == '\'') return new OperandValue(token[1..^1].Replace("''", "'"));
-            if (char.IsDigit(token[0])) return new OperandValue(token.Contains('.') ? decimal.Parse(token, CultureInfo.InvariantCulture) : int.Parse(token, CultureInfo.InvariantCulture));
-            switch (token.ToLowerInvariant())
-            {
-                case "true": return new OperandValue(true);
-                case "false": return new OperandValue(false);
-                case "null": return new OperandValue(null);
-            }
+            if (char.IsDigit(token[0])) return new OperandValue(int.Parse(token, CultureInfo.InvariantCulture));
+            if (token.Equals("true", StringComparison.OrdinalIgnoreCase)) return new OperandValue(true);
             if (!Accept("(")) return new OperandProperty(token);
-            var args = new List<CriteriaOperator>();
-            if (!Accept(")"))
-            {
-                do args.Add(Additive()); while (Accept(","));
-                Expect(")");
-            }
-            int dot = token.LastIndexOf('.');
-            if (dot > 0) return new AggregateOperand(new OperandProperty(token[..dot]), token[(dot + 1)..], args.FirstOrDefault());
-            return new FunctionOperator(Enum.Parse<FunctionOperatorType>(token, true), args.ToArray());
+            var argument = Product();
+            Expect(")");
+            return token.EndsWith(".Max", StringComparison.OrdinalIgnoreCase)
+                ? new MaxOperand(new OperandProperty(token[..^4]), argument)
+                : new FunctionOperator(Enum.Parse<FunctionOperatorType>(token, true), argument);
         }
     }
 }

@@ -62,11 +62,8 @@ namespace DevExpress.Xpo
 
         public Session(SQLiteDataLayer dataLayer)
         {
-            DataLayer = dataLayer;
             connection = dataLayer.OpenConnection();
         }
-
-        public SQLiteDataLayer DataLayer { get; }
 
         internal void RegisterNew(XPObject obj)
         {

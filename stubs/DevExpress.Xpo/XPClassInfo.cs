@@ -52,7 +52,7 @@ namespace DevExpress.Xpo
         public string ColumnSql(bool forAlter)
         {
             var sb = new StringBuilder($"\"{Name}\" {SqlType()}");
-            if (!forAlter && Property.GetCustomAttribute<NullableAttribute>() is { IsNullable: false })
+            if (!forAlter && Property.GetCustomAttribute<NullableAttribute>() is { Value: false })
             {
                 sb.Append(" NOT NULL");
             }
@@ -74,15 +74,14 @@ namespace DevExpress.Xpo
 
         string SqlType()
         {
-            if (Property.GetCustomAttribute<DbTypeAttribute>() is { } dbType) return dbType.DbColumnTypeName;
+            if (Property.GetCustomAttribute<DbTypeAttribute>() is { } dbType) return dbType.Value;
             if (IsReference) return "INTEGER";
             var t = ValueType;
-            int? size = Property.GetCustomAttribute<SizeAttribute>()?.Size;
+            int? size = Property.GetCustomAttribute<SizeAttribute>()?.Value;
             if (t == typeof(string)) return size == SizeAttribute.Unlimited ? "TEXT" : $"VARCHAR({size ?? 100})";
             if (t == typeof(byte[])) return "BLOB";
-            if (t == typeof(bool) || t.IsEnum || t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(byte)) return "INTEGER";
+            if (t == typeof(bool) || t.IsEnum || t == typeof(int)) return "INTEGER";
             if (t == typeof(decimal)) return "NUMERIC";
-            if (t == typeof(double) || t == typeof(float)) return "REAL";
             if (t == typeof(DateTime) || t == typeof(DateOnly) || t == typeof(Guid)) return "TEXT";
             throw new NotSupportedException($"{Property.DeclaringType?.Name}.{Name}: type {t} is not mapped.");
         }
@@ -153,10 +152,10 @@ namespace DevExpress.Xpo
         /// </summary>
         public XPMemberInfo GetAssociationReference(Type ownerType, string collectionName)
         {
-            string? name = ownerType.GetProperty(collectionName)?.GetCustomAttribute<AssociationAttribute>()?.Name;
+            string? name = ownerType.GetProperty(collectionName)?.GetCustomAttribute<AssociationAttribute>()?.Value;
             var refs = Members.Where(m => m.IsReference && m.ValueType.IsAssignableFrom(ownerType)).ToList();
             return (name != null
-                    ? refs.Find(m => m.Property.GetCustomAttribute<AssociationAttribute>()?.Name == name)
+                    ? refs.Find(m => m.Property.GetCustomAttribute<AssociationAttribute>()?.Value == name)
                     : refs.Find(m => m.Property.GetCustomAttribute<AssociationAttribute>() != null) ?? refs.FirstOrDefault())
                 ?? throw new InvalidOperationException($"{ownerType.Name}.{collectionName}: no matching reference in {TableName}.");
         }

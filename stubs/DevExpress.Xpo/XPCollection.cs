@@ -37,8 +37,6 @@ namespace DevExpress.Xpo
         /// <summary>Forgets the loaded objects; the next read queries the database again.</summary>
         public abstract void Reload();
 
-        public abstract int Count { get; }
-
         IEnumerator IEnumerable.GetEnumerator() => GetItems().GetEnumerator();
 
         private protected abstract IEnumerable GetItems();
@@ -76,7 +74,7 @@ namespace DevExpress.Xpo
             }
         }
 
-        public override int Count => Items().Count;
+        public int Count => Items().Count;
 
         public override void Reload() => loaded = null;
 

@@ -62,7 +62,7 @@ namespace DevExpress.Xpo
         /// <summary>Evaluates the property's PersistentAlias expression against this object.</summary>
         protected object? EvaluateAlias([CallerMemberName] string propertyName = "")
         {
-            string expression = GetType().GetProperty(propertyName)?.GetCustomAttribute<PersistentAliasAttribute>()?.AliasExpression
+            string expression = GetType().GetProperty(propertyName)?.GetCustomAttribute<PersistentAliasAttribute>()?.Value
                 ?? throw new InvalidOperationException($"{GetType().Name}.{propertyName} has no PersistentAlias.");
             return CriteriaOperator.Parse(expression).Evaluate(this);
         }

@@ -54,7 +54,8 @@ namespace GarteZo.Host
         public string VersionString => AppVersion.ToString();
         public Version Version => AppVersion;
         public string BuildString => AppVersion.Build.ToString();
-        public void ShowSettingsUI() { }
+        /// <summary>Opens the app's page in Windows settings, through the launcher.</summary>
+        public void ShowSettingsUI() => _ = Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:appsfeatures-app"));
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;

@@ -17,7 +17,7 @@ namespace Plugin.BLE.Abstractions.Contracts
 
         /// <summary>
         /// Scans until every device in range has been reported, the timeout passes or the token is
-        /// cancelled. Null filters report every device.
+        /// cancelled. The app passes no filters, so none is applied.
         /// </summary>
         Task StartScanningForDevicesAsync(Guid[]? serviceUuids, Func<IDevice, bool>? deviceFilter, bool allowDuplicatesKey, CancellationToken cancellationToken);
 
@@ -44,8 +44,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     /// </summary>
     public interface IService
     {
-        Guid Id { get; }
-
         Task<IReadOnlyList<ICharacteristic>> GetCharacteristicsAsync();
     }
 
@@ -64,20 +62,9 @@ namespace Plugin.BLE.Abstractions.Contracts
 namespace Plugin.BLE.Abstractions
 {
     /// <summary>
-    /// Options for a connection.
+    /// Options for a connection; the simulated printers connect alike whatever they say.
     /// </summary>
-    public sealed class ConnectParameters
-    {
-        public ConnectParameters(bool autoConnect, bool forceBleTransport)
-        {
-            AutoConnect = autoConnect;
-            ForceBleTransport = forceBleTransport;
-        }
-
-        public bool AutoConnect { get; }
-
-        public bool ForceBleTransport { get; }
-    }
+    public sealed record ConnectParameters(bool AutoConnect, bool ForceBleTransport);
 }
 
 namespace Plugin.BLE.Abstractions.EventArgs

@@ -4,33 +4,14 @@ using System.Text;
 namespace System.Drawing
 {
     /// <summary>
-    /// A font by family name and size in points.
+    /// A font by family name and size in points; the printed text does not depend on it.
     /// </summary>
-    public sealed class Font
-    {
-        public Font(string familyName, float emSize)
-        {
-            Name = familyName;
-            Size = emSize;
-        }
-
-        public string Name { get; }
-
-        public float Size { get; }
-    }
+    public sealed record Font(string Name, float Size);
 
     /// <summary>
-    /// A brush of one colour.
+    /// A brush of one colour; the printed text does not depend on it.
     /// </summary>
-    public sealed class Brush
-    {
-        internal Brush(Color color)
-        {
-            Color = color;
-        }
-
-        public Color Color { get; }
-    }
+    public sealed record Brush(Color Color);
 
     /// <summary>
     /// The predefined brushes.
@@ -55,8 +36,6 @@ namespace System.Drawing
 
         public void DrawString(string s, Font font, Brush brush, float x, float y)
         {
-            ArgumentNullException.ThrowIfNull(font);
-            ArgumentNullException.ThrowIfNull(brush);
             _text.Append(s).Append('\n');
         }
     }

@@ -6,13 +6,13 @@ namespace System.Drawing.Printing
 {
     /// <summary>
     /// The printer a document goes to. InstalledPrinters lists the simulated USB printers
-    /// (GARTEZO_USB_PRINTERS); a new instance names the first of them.
+    /// (GARTEZO_USB_PRINTERS; unset gives "USB-POS-80").
     /// </summary>
     public sealed class PrinterSettings
     {
-        public static IReadOnlyList<string> InstalledPrinters => DeviceSettings.UsbPrinters;
+        public static IReadOnlyList<string> InstalledPrinters => DeviceSettings.Names("GARTEZO_USB_PRINTERS", "USB-POS-80");
 
-        public string PrinterName { get; set; } = DeviceSettings.UsbPrinters.FirstOrDefault() ?? string.Empty;
+        public string PrinterName { get; set; } = string.Empty;
     }
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace System.Drawing.Printing
     /// </summary>
     public sealed class PageSettings
     {
-        public PrinterSettings PrinterSettings { get; set; } = new PrinterSettings();
+        public PrinterSettings PrinterSettings { get; } = new PrinterSettings();
     }
 
     public delegate void PrintPageEventHandler(object sender, PrintPageEventArgs e);
@@ -46,14 +46,14 @@ namespace System.Drawing.Printing
     {
         private static readonly object OutputLock = new object();
 
-        public PageSettings DefaultPageSettings { get; set; } = new PageSettings();
+        public PageSettings DefaultPageSettings { get; } = new PageSettings();
 
         public event PrintPageEventHandler? PrintPage;
 
         public void Print()
         {
             string printer = DefaultPageSettings.PrinterSettings.PrinterName;
-            if (!DeviceSettings.UsbPrinters.Contains(printer))
+            if (!PrinterSettings.InstalledPrinters.Contains(printer))
             {
                 throw new InvalidOperationException($"Printer '{printer}' is not installed.");
             }
@@ -63,8 +63,7 @@ namespace System.Drawing.Printing
 
             lock (OutputLock)
             {
-                Directory.CreateDirectory(DeviceSettings.OutputFolder);
-                File.AppendAllText(DeviceSettings.OutputFile(printer), text.ToString());
+                File.AppendAllText(DeviceSettings.File($"usb-{printer}.txt"), text.ToString());
             }
         }
     }

@@ -14,13 +14,11 @@ namespace Windows.Media.Capture
 
     public enum MediaCategory
     {
-        Other,
         Communications
     }
 
     public enum MediaCaptureSharingMode
     {
-        ExclusiveControl,
         SharedReadOnly
     }
 

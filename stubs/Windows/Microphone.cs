@@ -36,19 +36,16 @@ namespace Windows.Devices.Enumeration
     /// </summary>
     public sealed class DeviceInformation
     {
-        internal DeviceInformation(string id, string name)
+        internal DeviceInformation(string id)
         {
             Id = id;
-            Name = name;
         }
 
         public string Id { get; }
 
-        public string Name { get; }
-
         /// <summary>Lists the devices of a class: the one simulated microphone.</summary>
         public static Task<IReadOnlyList<DeviceInformation>> FindAllAsync(DeviceClass deviceClass) =>
-            Task.FromResult<IReadOnlyList<DeviceInformation>>(new[] { new DeviceInformation(SimulatedMicrophone.Id, "Simulated microphone") });
+            Task.FromResult<IReadOnlyList<DeviceInformation>>(new[] { new DeviceInformation(SimulatedMicrophone.Id) });
     }
 
     /// <summary>

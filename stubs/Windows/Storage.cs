@@ -45,7 +45,5 @@ namespace Windows.Storage
         }
 
         public string Path { get; }
-
-        public string Name => IOPath.GetFileName(Path);
     }
 }

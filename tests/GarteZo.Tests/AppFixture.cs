@@ -1,4 +1,5 @@
 using Bunit;
+using CoreService;
 using GarteZo.Helpers;
 using GarteZo.Host;
 using Microsoft.AspNetCore.Builder;
@@ -41,7 +42,7 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Starts the core-service stand-in (again on the same port once it had one).</summary>
     public async Task StartCoreAsync()
     {
-        Core = CoreService.CoreServiceHost.Create(["--urls", CoreUrl, "--TelegramLog", Path.Combine(Dir, "telegram.log")]);
+        Core = CoreServiceHost.Create(["--urls", CoreUrl, "--TelegramLog", Path.Combine(Dir, "telegram.log")]);
         await Core.StartAsync();
         CoreUrl = Core.Urls.First();
     }
@@ -53,6 +54,16 @@ public sealed class AppFixture : IAsyncLifetime
         await Core.DisposeAsync();
         Core = null;
     }
+
+    /// <summary>The core service back at its seed.</summary>
+    public async Task RestartCoreAsync()
+    {
+        await StopCoreAsync();
+        await StartCoreAsync();
+    }
+
+    /// <summary>What the core-service stand-in holds: its seed and what was posted to it.</summary>
+    public CoreServiceData CoreData => Core!.Services.GetRequiredService<CoreServiceData>();
 
     /// <summary>
     /// A fresh local database; with a work point, the device is paired and the work point is saved

@@ -1,13 +1,9 @@
-using System.Text.Json.Nodes;
 using Bunit;
-using CoreService;
 using DevExpress.Xpo;
 using GarteZo.Components.Layout;
 using GarteZo.Helpers;
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
 using TorsaRix.Enums;
-using TorsaRix.Helpers;
 using TorsaRix.XPO;
 
 namespace GarteZo.Tests;
@@ -19,14 +15,12 @@ namespace GarteZo.Tests;
 [Collection("App")]
 public sealed class CashJobsTests(AppFixture app)
 {
-    private static readonly HttpClient Http = new();
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task MoneyOperationRefusesZeroSumThenSendsExpense()
     {
-        await FreshAsync();
-        using var ctx = app.NewContext();
+        using var ctx = await FreshAsync();
         var cut = Layout(ctx, "Денежная операция");
         Pick(cut, 1, "Затраты");
         Pick(cut, 2, "Вода");
@@ -38,19 +32,18 @@ public sealed class CashJobsTests(AppFixture app)
         cut.Find(".dxs-popup input[type=number]").Change("150");
         Save(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
-        await UntilAsync(async () => (await CoreAsync("/api/money/list?barNameOid=1")).Count == 1);
-        var op = (await CoreAsync("/api/money/list?barNameOid=1"))[0]!;
-        Assert.Equal((int)EnTypeOperation.MoneyExpenses, (int)op["typeOperation"]!);
-        Assert.Equal(("Вода", 150m, "бутыли"), ((string)op["contractor"]!, (decimal)op["sum"]!, (string)op["note"]!));
+        await SalePage.EventuallyAsync(() => Assert.Single(app.CoreData.TodayMoney(1)));
+        var op = app.CoreData.TodayMoney(1)[0];
+        Assert.Equal(EnTypeOperation.MoneyExpenses, op.TypeOperation);
+        Assert.Equal(("Вода", 150m, "бутыли"), (op.Contractor, op.Sum, op.Note));
         // Sent rows leave the local outbox.
-        await UntilAsync(() => Task.FromResult(LocalCount<BaseOperation>() == 0));
+        await SalePage.EventuallyAsync(() => Assert.Equal(0, LocalCount<BaseOperation>()));
     }
 
     [Fact]
     public async Task MoneyJournalFallsBackToLocalRowsAndDeletesOnServer()
     {
-        await FreshAsync();
-        using var ctx = app.NewContext();
+        using var ctx = await FreshAsync();
         var cut = Layout(ctx);
         await app.StopCoreAsync();
         try
@@ -59,8 +52,7 @@ public sealed class CashJobsTests(AppFixture app)
             Record(cut, "Зарплата", "Иванова Анна", "300");
             Menu(cut, "Журнал операций");
             cut.WaitForAssertion(() => Assert.Contains("Σ 1300", cut.Find(".dxs-popup tfoot").TextContent), Wait);
-            DeleteFirstRow(cut);
-            cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".dxs-popup tbody tr")), Wait);
+            DeleteFirstRow(cut, 1);
             Assert.Contains("Иванова Анна", cut.Find(".dxs-popup tbody").TextContent);
             Assert.Equal(1, LocalCount<BaseOperation>());
             cut.Find(".dxs-popup-close").Click();
@@ -70,19 +62,19 @@ public sealed class CashJobsTests(AppFixture app)
             await app.StartCoreAsync();
         }
 
-        await UntilAsync(async () => { await ExportHelper.ExportMoney(); return LocalCount<BaseOperation>() == 0; });
+        for (var until = DateTime.Now + Wait; LocalCount<BaseOperation>() > 0 && DateTime.Now < until; await Task.Delay(20))
+            await ExportHelper.ExportMoney();
+        Assert.Equal(0, LocalCount<BaseOperation>());
         Menu(cut, "Журнал операций");
         cut.WaitForAssertion(() => Assert.Contains("Σ 300", cut.Find(".dxs-popup tfoot").TextContent), Wait);
-        DeleteFirstRow(cut);
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup tbody tr")), Wait);
-        Assert.Empty(await CoreAsync("/api/money/list?barNameOid=1"));
+        DeleteFirstRow(cut, 0);
+        Assert.Empty(app.CoreData.TodayMoney(1));
     }
 
     [Fact]
     public async Task GoodsReceiptTintsGroupsAndPostsNonZeroLines()
     {
-        await FreshAsync();
-        using var ctx = app.NewContext();
+        using var ctx = await FreshAsync();
         var cut = Layout(ctx, "Приход товара");
         cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll(".dxs-popup tbody tr").Count), Wait);
         Assert.Equal("row-green-item", Row(cut, "Кофе в зёрнах").ClassName);
@@ -96,29 +88,27 @@ public sealed class CashJobsTests(AppFixture app)
         }
         Save(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
-        var receipt = Assert.Single(await CoreAsync("/api/components/receipts?x=0"))!;
-        Assert.Equal(1, (int)receipt["barNameOid"]!);
-        var lines = receipt["listComponentDTO"]!.AsArray().Select(l => ((int)l!["oid"]!, (int)l["amount"]!));
-        Assert.Equal(new[] { (3, 5), (1, 12) }, lines);
+        var receipt = Assert.Single(app.CoreData.Locked(() => app.CoreData.ComponentInvoices.ToList()));
+        Assert.Equal(1, receipt.BarNameOid);
+        Assert.Equal([(3, (int?)5), (1, 12)], receipt.ListComponentDTO!.Select(l => (l.Oid, l.Amount)));
     }
 
     [Fact]
     public async Task OpenShiftRecordsMorningSumAndShiftOnceADay()
     {
-        await FreshAsync();
+        using var ctx = await FreshAsync();
         Microsoft.Maui.Storage.Preferences.Default.Remove("galsaren_open_day_1");
-        using var ctx = app.NewContext();
         var cut = Layout(ctx, "Открыть смену");
         cut.Find(".dxs-popup input[type=number]").Change("2000");
         Pick(cut, 0, "Петров Олег");
         Pick(cut, 1, "Полсмены");
         Save(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
-        await UntilAsync(async () => MorningOps().Count == 1 && (await CoreAsync("/api/worktime/list?barNameOid=1")).Count == 1);
-        Assert.Equal((1, 2, 2000m), (MorningOps()[0].BarNameOid, MorningOps()[0].StaffOid, MorningOps()[0].Sum));
-        var shift = (await CoreAsync("/api/worktime/list?barNameOid=1"))[0]!;
-        Assert.Equal((2, 6), ((int)shift["staffOid"]!, (int)shift["workHours"]!));
-        await UntilAsync(() => Task.FromResult(LocalCount<BaseOperation>() + LocalCount<WorkTime>() == 0));
+        await SalePage.EventuallyAsync(() => Assert.Equal((1, 1), (MorningOps().Count, app.CoreData.TodayWorkTimes(1).Count)));
+        Assert.Equal((1, (int?)2, 2000m), (MorningOps()[0].BarNameOid, MorningOps()[0].StaffOid, MorningOps()[0].Sum));
+        var shift = app.CoreData.TodayWorkTimes(1)[0];
+        Assert.Equal((2, EnWorkHours.A6), (shift.StaffOid, shift.WorkHours));
+        await SalePage.EventuallyAsync(() => Assert.Equal(0, LocalCount<BaseOperation>() + LocalCount<WorkTime>()));
 
         // A second opening the same day, after the first was sent and left the local outbox.
         Menu(cut, "Открыть смену");
@@ -130,22 +120,20 @@ public sealed class CashJobsTests(AppFixture app)
         await ExportHelper.ExportMoney();
         await ExportHelper.ExportWorkTime();
         Assert.Single(MorningOps());
-        Assert.Single(await CoreAsync("/api/worktime/list?barNameOid=1"));
+        Assert.Single(app.CoreData.TodayWorkTimes(1));
     }
 
     [Fact]
     public async Task StaffRegistrationAddsOneShiftPerPersonAndDeletesIt()
     {
-        await FreshAsync();
-        using var ctx = app.NewContext();
+        using var ctx = await FreshAsync();
         var cut = Layout(ctx, "Регистрация сотрудников");
         cut.WaitForAssertion(() => Assert.DoesNotContain("Загрузка данных", cut.Find(".dxs-popup").TextContent), Wait);
         Pick(cut, 0, "Сидоренко Мария");
         Pick(cut, 1, "Полная смена");
         Save(cut);
         cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".dxs-popup tbody tr")), Wait);
-        await UntilAsync(async () => (await CoreAsync("/api/worktime/list?barNameOid=1")).Count == 1
-            && LocalCount<WorkTime>() == 0);
+        await SalePage.EventuallyAsync(() => Assert.Equal((1, 0), (app.CoreData.TodayWorkTimes(1).Count, LocalCount<WorkTime>())));
 
         // Once a day per person, also after the first shift was sent.
         Pick(cut, 0, "Сидоренко Мария");
@@ -153,19 +141,17 @@ public sealed class CashJobsTests(AppFixture app)
         Save(cut);
         Assert.Single(cut.FindAll(".dxs-popup tbody tr"));
         Assert.Equal(0, LocalCount<WorkTime>());
-        var shift = Assert.Single(await CoreAsync("/api/worktime/list?barNameOid=1"))!;
-        Assert.Equal((3, 13), ((int)shift["staffOid"]!, (int)shift["workHours"]!));
+        var shift = Assert.Single(app.CoreData.TodayWorkTimes(1));
+        Assert.Equal((3, EnWorkHours.A13), (shift.StaffOid, shift.WorkHours));
 
-        DeleteFirstRow(cut);
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup tbody tr")), Wait);
-        Assert.Empty(await CoreAsync("/api/worktime/list?barNameOid=1"));
+        DeleteFirstRow(cut, 0);
+        Assert.Empty(app.CoreData.TodayWorkTimes(1));
     }
 
     [Fact]
     public async Task CloseShiftSendsCountersWhenThePopupCloses()
     {
-        await FreshAsync();
-        using var ctx = app.NewContext();
+        using var ctx = await FreshAsync();
         var cut = Layout(ctx, "Закрыть смену");
         Assert.Contains("Кофейня на Садовой", cut.FindAll(".dxs-popup input").Select(i => i.GetAttribute("value")));
         var values = new[] { "5000", "3000", "120", "2" };
@@ -173,20 +159,19 @@ public sealed class CashJobsTests(AppFixture app)
             cut.FindAll(".dxs-popup input[type=number]")[i].Change(values[i]);
         cut.Find(".dxs-popup-footer button").Click();
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
-        await UntilAsync(async () => (await CoreAsync("/api/dayclose/list?x=0")).Count == 1);
-        var close = (await CoreAsync("/api/dayclose/list?x=0"))[0]!;
-        Assert.Equal((1, 5000m, 3000m, 120, 2), ((int)close["barNameOid"]!, (decimal)close["sumCash"]!,
-            (decimal)close["sumCard"]!, (int)close["coffeCountA"]!, (int)close["coffeCountADispose"]!));
-        Assert.Equal(DateTime.Today, (DateTime)close["date"]!);
-        await UntilAsync(() => Task.FromResult(LocalCount<DayCloseOperation>() == 0));
+        await SalePage.EventuallyAsync(() => Assert.Single(app.CoreData.Locked(() => app.CoreData.DayCloses.ToList())));
+        var close = app.CoreData.Locked(() => app.CoreData.DayCloses[0]);
+        Assert.Equal((1, 5000m, 3000m, 120, 2, DateTime.Today),
+            (close.BarNameOid, close.SumCash, close.SumCard, close.CoffeCountA, close.CoffeCountADispose, close.Date));
+        await SalePage.EventuallyAsync(() => Assert.Equal(0, LocalCount<DayCloseOperation>()));
     }
 
-    /// <summary>A core service back at its seed, then a fresh paired database for work point 1.</summary>
-    private async Task FreshAsync()
+    /// <summary>A core service back at its seed, a fresh paired database for work point 1, and a bunit context.</summary>
+    private async Task<BunitContext> FreshAsync()
     {
-        await app.StopCoreAsync();
-        await app.StartCoreAsync();
+        await app.RestartCoreAsync();
         await app.PrepareAsync(1);
+        return app.NewContext();
     }
 
     private static IRenderedComponent<MainLayout> Layout(BunitContext ctx, string? item = null)
@@ -222,42 +207,20 @@ public sealed class CashJobsTests(AppFixture app)
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
     }
 
-    /// <summary>The first row's trash button, then Yes in the confirmation.</summary>
-    private static void DeleteFirstRow(IRenderedComponent<MainLayout> cut)
+    /// <summary>The first row's trash button, then Yes in the confirmation, until that many rows are left.</summary>
+    private static void DeleteFirstRow(IRenderedComponent<MainLayout> cut, int left)
     {
         cut.Find(".dxs-popup .grid-row-btn").Click();
         cut.WaitForElement(".dxs-messagebox .dxs-btn-primary", Wait).Click();
+        cut.WaitForAssertion(() => Assert.Equal(left, cut.FindAll(".dxs-popup tbody tr").Count), Wait);
     }
 
     private static AngleSharp.Dom.IElement Row(IRenderedComponent<MainLayout> cut, string name) =>
         cut.FindAll(".dxs-popup tbody tr").First(r => r.Children[0].TextContent == name);
 
-    private static int LocalCount<T>()
-    {
-        using var uow = ConnectionHelper.GetLocalUnitOfWork();
-        return uow.Query<T>().Count();
-    }
+    private static int LocalCount<T>() => SalePage.Local(uow => uow.Query<T>().Count());
 
     /// <summary>Morning sums arrive at the server but stay out of its journal, so they are read off its data.</summary>
-    private List<BaseOperationDTO> MorningOps()
-    {
-        var data = app.Core!.Services.GetRequiredService<CoreServiceData>();
-        return data.Locked(() => data.Money.Where(x => x.TypeOperation == EnTypeOperation.MoneyInputMorning).ToList());
-    }
-
-    private async Task<JsonArray> CoreAsync(string pathAndQuery)
-    {
-        using var req = new HttpRequestMessage(HttpMethod.Get, app.CoreUrl + pathAndQuery + "&userId=garte-demo");
-        req.Headers.Add("X-Api-Key", "garte-dev-key");
-        using var resp = await Http.SendAsync(req);
-        resp.EnsureSuccessStatusCode();
-        return JsonNode.Parse(await resp.Content.ReadAsStringAsync())!.AsArray();
-    }
-
-    private static async Task UntilAsync(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 500 && !await condition(); i++)
-            await Task.Delay(20);
-        Assert.True(await condition());
-    }
+    private List<BaseOperationDTO> MorningOps() =>
+        app.CoreData.Locked(() => app.CoreData.Money.Where(x => x.TypeOperation == EnTypeOperation.MoneyInputMorning).ToList());
 }

@@ -1,11 +1,9 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net.Http.Json;
 using DevExpress.Xpo;
 using GarteZo.Helpers;
 using TorsaRix.Enums;
 using TorsaRix.Helpers;
-using TorsaRix.Models;
 using TorsaRix.XPO;
 
 namespace GarteZo.Tests;
@@ -19,18 +17,8 @@ public sealed class ExportJobTests(AppFixture app)
     static Task ExportAll() => Task.WhenAll(ExportHelper.ExportSaleOperation(), ExportHelper.ExportMoney(),
         ExportHelper.ExportDayClose(), ExportHelper.ExportWorkTime());
 
-    static int LocalCount()
-    {
-        using var uow = ConnectionHelper.GetLocalUnitOfWork();
-        return uow.Query<BaseOperation>().Count() + uow.Query<WorkTime>().Count() + uow.Query<DayCloseOperation>().Count();
-    }
-
-    async Task<T> Get<T>(string path)
-    {
-        using var req = CoreServiceApi.CreateRequest(HttpMethod.Get, $"{path}{(path.Contains('?') ? '&' : '?')}userId={CommonAppHelper.UserId}");
-        using var resp = await CoreServiceApi.Http.SendAsync(req);
-        return (await resp.Content.ReadFromJsonAsync<T>())!;
-    }
+    static int LocalCount() => SalePage.Local(uow =>
+        uow.Query<BaseOperation>().Count() + uow.Query<WorkTime>().Count() + uow.Query<DayCloseOperation>().Count());
 
     [Fact]
     public async Task RecordsStoredWhileTheServerIsDownAreSentOnceItIsUp()
@@ -85,10 +73,9 @@ public sealed class ExportJobTests(AppFixture app)
         Assert.Equal(0, LocalCount());
 
         Assert.Equal(["/api/dayclose/add 200", "/api/money/add 200", "/api/sale/add 200", "/api/worktime/add 200"], posts.Order());
-        var sales = await Get<List<BaseOperationDTO>>("/api/sale/list");
-        Assert.Equal(3, Assert.Single(sales, x => x.LocalGuid == saleGuid).ListGoodsSaleSpecificationDTO!.Single().GoodsOid);
-        Assert.Contains(await Get<List<BaseOperationDTO>>("/api/money/list?barNameOid=1"), x => x.LocalGuid == moneyGuid && x.Sum == 150);
-        Assert.Contains(await Get<List<DayCloseDTO>>("/api/dayclose/list"), x => x.BarNameOid == 1 && x.SumCash == 1200 && x.CoffeCountADispose == 2);
-        Assert.Contains(await Get<List<WorkTimeDTO>>("/api/worktime/list?barNameOid=1"), x => x.StaffOid == 2 && x.WorkHours == EnWorkHours.A13);
+        Assert.Equal(3, Assert.Single(SalePage.ServerSales(app), x => x.LocalGuid == saleGuid).ListGoodsSaleSpecificationDTO!.Single().GoodsOid);
+        Assert.Contains(app.CoreData.TodayMoney(1), x => x.LocalGuid == moneyGuid && x.Sum == 150);
+        Assert.Contains(app.CoreData.Locked(() => app.CoreData.DayCloses.ToList()), x => x.BarNameOid == 1 && x.SumCash == 1200 && x.CoffeCountADispose == 2);
+        Assert.Contains(app.CoreData.TodayWorkTimes(1), x => x.StaffOid == 2 && x.WorkHours == EnWorkHours.A13);
     }
 }

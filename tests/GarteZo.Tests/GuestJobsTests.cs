@@ -2,7 +2,6 @@ using Bunit;
 using CoreService;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
-using Microsoft.Extensions.DependencyInjection;
 using TorsaRix.XPO;
 
 namespace GarteZo.Tests;
@@ -19,13 +18,12 @@ public sealed class GuestJobsTests(AppFixture app)
     /// <summary>A fresh server (its seed balances) and a freshly imported work point 1.</summary>
     async Task<SalePage> OpenAsync()
     {
-        await app.StopCoreAsync();
-        await app.StartCoreAsync();
+        await app.RestartCoreAsync();
         await app.PrepareAsync(1);
         return new SalePage(app);
     }
 
-    CoreServiceData Data => app.Core!.Services.GetRequiredService<CoreServiceData>();
+    CoreServiceData Data => app.CoreData;
 
     static void Find(SalePage page, string phone)
     {

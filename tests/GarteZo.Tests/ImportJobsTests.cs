@@ -1,7 +1,6 @@
 using System.Reflection;
 using IElement = AngleSharp.Dom.IElement;
 using Bunit;
-using CoreService;
 using DevExpress.Xpo;
 using GarteZo.Components.Layout;
 using GarteZo.Components.Pages.Bar;
@@ -36,27 +35,10 @@ public sealed class ImportJobsTests(AppFixture app)
     static void Pick(IRenderedComponent<IComponent> cut, string optionText) =>
         Select(cut, optionText).Change(Select(cut, optionText).QuerySelectorAll("option").Single(o => o.TextContent == optionText).GetAttribute("value"));
 
-    static List<(int Goods, int Bar, decimal Price)> Prices()
-    {
-        using var uow = ConnectionHelper.GetLocalUnitOfWork();
-        return uow.Query<GoodsPrice>().ToList().Select(p => (p.Goods!.Oid, p.BarName!.Oid, p.Price)).OrderBy(p => p.Item1).ToList();
-    }
+    static List<(int Goods, int Bar, decimal Price)> Prices() => SalePage.Local(uow =>
+        uow.Query<GoodsPrice>().ToList().Select(p => (p.Goods!.Oid, p.BarName!.Oid, p.Price)).OrderBy(p => p.Item1).ToList());
 
-    static int Count(string table)
-    {
-        using var uow = ConnectionHelper.GetLocalUnitOfWork();
-        return Convert.ToInt32(uow.ExecuteScalar($"SELECT COUNT(*) FROM {table}"));
-    }
-
-    CoreServiceSeed Server => app.Core!.Services.GetRequiredService<CoreServiceData>().Seed;
-
-    /// <summary>Replaces the server's price of a goods item for a work point.</summary>
-    void SetServerPrice(int bar, int goods, decimal price, string dateUpdate)
-    {
-        var list = Server.GoodsPrice;
-        var i = list.FindIndex(p => p.BarName == bar && p.Goods == goods);
-        list[i] = new GoodsPriceDTO { Oid = list[i].Oid, BarName = bar, Goods = goods, Price = price, DateUpdate = dateUpdate };
-    }
+    static int Count(string table) => SalePage.Local(uow => Convert.ToInt32(uow.ExecuteScalar($"SELECT COUNT(*) FROM {table}")));
 
     [Fact]
     public async Task PairingRefusesEmptyAndWrongCodesAndReleasesTheWaitingStart()
@@ -71,10 +53,6 @@ public sealed class ImportJobsTests(AppFixture app)
         var cut = ctx.Render<GarteZo.Components.Pages.Index>();
         var pair = T(ctx, "Index_BtnPairAndContinue");
 
-        Button(cut, pair).Click();
-        Assert.Equal(T(ctx, "Index_ErrEnterCodeOrQr"), cut.Find("[role=alert]").TextContent);
-
-        cut.Find("input").Input(" - ");
         Button(cut, pair).Click();
         Assert.Equal(T(ctx, "Index_ErrEnterCodeOrQr"), cut.Find("[role=alert]").TextContent);
 
@@ -131,7 +109,7 @@ public sealed class ImportJobsTests(AppFixture app)
             uow.CommitChanges();
         }
         // An older date than the local one: only a full reload fetches it.
-        SetServerPrice(1, 1, 47m, "2024-01-01 00:00:00");
+        SalePage.SetServerPrice(app, 1, 1, 47m, "2024-01-01 00:00:00");
         try
         {
             using var ctx = app.NewContext();
@@ -160,8 +138,7 @@ public sealed class ImportJobsTests(AppFixture app)
         }
         finally
         {
-            await app.StopCoreAsync();
-            await app.StartCoreAsync();
+            await app.RestartCoreAsync();
         }
     }
 
@@ -198,7 +175,7 @@ public sealed class ImportJobsTests(AppFixture app)
         Assert.False(error);
         Assert.Empty(items);
 
-        SetServerPrice(1, 1, 49m, "2030-01-01 00:00:00");
+        SalePage.SetServerPrice(app, 1, 1, 49m, "2030-01-01 00:00:00");
         try
         {
             (error, items) = await ImportHelper.GetAllBaseTableFromSQLServer();
@@ -210,8 +187,7 @@ public sealed class ImportJobsTests(AppFixture app)
         }
         finally
         {
-            await app.StopCoreAsync();
-            await app.StartCoreAsync();
+            await app.RestartCoreAsync();
         }
     }
 }

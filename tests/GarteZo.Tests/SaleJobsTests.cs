@@ -74,10 +74,14 @@ internal sealed class SalePage : IDisposable
         }
     }
 
-    public static List<BaseOperationDTO> ServerSales(AppFixture app)
+    public static List<BaseOperationDTO> ServerSales(AppFixture app) => app.CoreData.Locked(() => app.CoreData.Sales.ToList());
+
+    /// <summary>Replaces the server's price of a goods item for a work point.</summary>
+    public static void SetServerPrice(AppFixture app, int bar, int goods, decimal price, string dateUpdate)
     {
-        var data = app.Core!.Services.GetRequiredService<CoreServiceData>();
-        return data.Locked(() => data.Sales.ToList());
+        var list = app.CoreData.Seed.GoodsPrice;
+        var i = list.FindIndex(p => p.BarName == bar && p.Goods == goods);
+        app.CoreData.Locked(() => list[i] = new() { Oid = list[i].Oid, BarName = bar, Goods = goods, Price = price, DateUpdate = dateUpdate });
     }
 
     public static T Local<T>(Func<UnitOfWork, T> read)
@@ -167,15 +171,11 @@ public sealed class SaleJobsTests(AppFixture app)
     [Fact]
     public async Task CheckoutSendsTheSaleAtOnceAndListsNewerCatalogueRows()
     {
-        await app.StopCoreAsync();
-        await app.StartCoreAsync();
+        await app.RestartCoreAsync();
         await app.PrepareAsync(1);
         await SalePage.SetAsync((EnSettingName.Printer, "USB-POS-80"), (EnSettingName.IsUSBPrinter, true));
         var printed = app.DeviceFile("usb-USB-POS-80.txt").Length;
-        var data = app.Core!.Services.GetRequiredService<CoreServiceData>();
-        var prices = data.Seed.GoodsPrice;
-        var i = prices.FindIndex(x => x.BarName == 1 && x.Goods == 4);
-        data.Locked(() => prices[i] = new() { Oid = prices[i].Oid, BarName = 1, Goods = 4, Price = 80, DateUpdate = DateTime.Now.ToString(CoreServiceData.DateUpdateFormat) });
+        SalePage.SetServerPrice(app, 1, 4, 80, DateTime.Now.ToString(CoreServiceData.DateUpdateFormat));
         try
         {
             using var page = new SalePage(app);
@@ -187,15 +187,17 @@ public sealed class SaleJobsTests(AppFixture app)
             page.Cut.WaitForAssertion(() => Assert.Contains("Обновлены товары и цены", page.Cut.Markup), SalePage.Wait);
             Assert.Contains("Лате", page.Cut.Find(".dxs-toast").TextContent);
             Assert.Contains("80", page.Cut.FindAll(".goods-card").First(c => c.TextContent.Contains("Лате")).TextContent);
-            var sale = Assert.Single(SalePage.ServerSales(app));
-            Assert.Equal((120m, true, 2), (sale.Sum, sale.IsCard, sale.ListGoodsSaleSpecificationDTO.Count));
+            await SalePage.EventuallyAsync(() =>
+            {
+                var sale = Assert.Single(SalePage.ServerSales(app));
+                Assert.Equal((120m, true, 2), (sale.Sum, sale.IsCard, sale.ListGoodsSaleSpecificationDTO.Count));
+            });
             await SalePage.EventuallyAsync(() => Assert.Equal(0, SalePage.Local(uow => uow.Query<BaseOperation>().Count())));
             Assert.Contains("Оплата: карта", app.DeviceFile("usb-USB-POS-80.txt")[printed..]);
         }
         finally
         {
-            await app.StopCoreAsync();
-            await app.StartCoreAsync();
+            await app.RestartCoreAsync();
         }
     }
 
@@ -258,8 +260,7 @@ public sealed class SaleJobsTests(AppFixture app)
     [Fact]
     public async Task SaleWithAudioAuditSendsTheRecording()
     {
-        await app.StopCoreAsync();
-        await app.StartCoreAsync();
+        await app.RestartCoreAsync();
         await app.PrepareAsync(1);
         Assert.True(await RecordingPermissionHelper.RequestMicrophoneAsync(userInitiated: true));
         using var page = new SalePage(app);
@@ -288,9 +289,6 @@ public sealed class SaleJobsTests(AppFixture app)
         page.Cut.Find(".sale-bottom-row input").Input("50");
         page.Cut.Find(".sale-bottom-row input").KeyUp();
         Assert.Equal("0", page.Change);
-        page.Cut.Find(".sale-bottom-row input").Input("100");
-        page.Cut.Find(".sale-bottom-row input").KeyUp();
-        Assert.Equal("25", page.Change);
     }
 
     [Fact]

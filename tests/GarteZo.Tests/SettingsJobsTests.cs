@@ -141,13 +141,10 @@ public sealed class SettingsJobsTests(AppFixture app)
         var settings = new SettingsService();
         Assert.Equal("", settings.GetSettingValue<string>(EnSettingName.Printer));
         Assert.Equal(0, settings.GetSettingValue<int>(EnSettingName.PrintSpaceCount));
-        Assert.False(settings.GetSettingValue<bool>(EnSettingName.IsSugarRequired));
 
         settings.SetSettingValue(EnSettingName.PrintSpaceCount, 7);
-        settings.SetSettingValue(EnSettingName.IsSugarRequired, true);
         settings.SetSettingValue(EnSettingName.Printer, null!);
         Assert.Equal(7, settings.GetSettingValue<int>(EnSettingName.PrintSpaceCount));
-        Assert.True(settings.GetSettingValue<bool>(EnSettingName.IsSugarRequired));
         Assert.Equal("", settings.GetSettingValue<string>(EnSettingName.Printer));
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using DevExpress.Blazor;
 using DevExpress.Xpo;
@@ -79,26 +80,25 @@ namespace GarteZo.Helpers
                 }
             }
 
-            BarNameOid = Read(settings, EnSettingName.BarNameOid, 0);
-            IsSugarRequired = Read(settings, EnSettingName.IsSugarRequired, false);
-            IsSyropRequired = Read(settings, EnSettingName.IsSyropRequired, false);
-            IsUSBPrinter = Read(settings, EnSettingName.IsUSBPrinter, false);
-            Printer = Read(settings, EnSettingName.Printer, string.Empty);
-            PrintSpaceCount = Read(settings, EnSettingName.PrintSpaceCount, 0);
-            CashbackPercent = Read(settings, EnSettingName.CashBackPercent, 0);
-            IsHappyHoursEnabled = Read(settings, EnSettingName.IsHappyHoursEnabled, false);
-            IsUseAudioAudit = Read(settings, EnSettingName.IsUseAudioAudit, false);
+            BarNameOid = Read<int>(settings, EnSettingName.BarNameOid);
+            IsSugarRequired = Read<bool>(settings, EnSettingName.IsSugarRequired);
+            IsSyropRequired = Read<bool>(settings, EnSettingName.IsSyropRequired);
+            IsUSBPrinter = Read<bool>(settings, EnSettingName.IsUSBPrinter);
+            Printer = settings.GetSettingValue<string>(EnSettingName.Printer);
+            PrintSpaceCount = Read<int>(settings, EnSettingName.PrintSpaceCount);
+            CashbackPercent = Read<int>(settings, EnSettingName.CashBackPercent);
+            IsHappyHoursEnabled = Read<bool>(settings, EnSettingName.IsHappyHoursEnabled);
+            IsUseAudioAudit = Read<bool>(settings, EnSettingName.IsUseAudioAudit);
             return fromServer;
         }
 
         /// <summary>
-        /// A stored value that does not convert (e.g. an empty text for a number) reads as the fallback.
+        /// A stored value that does not convert (e.g. an empty text for a number) reads as 0 or false.
         /// </summary>
-        private static T Read<T>(SettingsService settings, EnSettingName name, T fallback)
+        private static T Read<T>(SettingsService settings, EnSettingName name) where T : struct
         {
-            try { return settings.GetSettingValue<T>(name) ?? fallback; }
-            catch (FormatException) { return fallback; }
-            catch (InvalidCastException) { return fallback; }
+            try { return settings.GetSettingValue<T>(name); }
+            catch (FormatException) { return default; }
         }
 
         /// <summary>
@@ -119,25 +119,25 @@ namespace GarteZo.Helpers
         }
 
         /// <summary>
-        /// ISO code, Russian name and currency of the European and CIS countries; the dial code
-        /// comes from libphonenumber.
+        /// ISO code and Russian name of the European and CIS countries; the dial code comes from
+        /// libphonenumber, the currency from RegionInfo.
         /// </summary>
-        private static readonly (string Code, string Name, string Currency)[] Countries =
+        private static readonly (string Code, string Name)[] Countries =
         [
-            ("RU", "Россия", "RUB"), ("UA", "Украина", "UAH"), ("BY", "Беларусь", "BYN"), ("KZ", "Казахстан", "KZT"),
-            ("AM", "Армения", "AMD"), ("AZ", "Азербайджан", "AZN"), ("GE", "Грузия", "GEL"), ("KG", "Киргизия", "KGS"),
-            ("MD", "Молдова", "MDL"), ("TJ", "Таджикистан", "TJS"), ("TM", "Туркмения", "TMT"), ("UZ", "Узбекистан", "UZS"),
-            ("AL", "Албания", "ALL"), ("AD", "Андорра", "EUR"), ("AT", "Австрия", "EUR"), ("BE", "Бельгия", "EUR"),
-            ("BA", "Босния и Герцеговина", "BAM"), ("BG", "Болгария", "BGN"), ("HR", "Хорватия", "EUR"), ("CY", "Кипр", "EUR"),
-            ("CZ", "Чехия", "CZK"), ("DK", "Дания", "DKK"), ("EE", "Эстония", "EUR"), ("FI", "Финляндия", "EUR"),
-            ("FR", "Франция", "EUR"), ("DE", "Германия", "EUR"), ("GR", "Греция", "EUR"), ("HU", "Венгрия", "HUF"),
-            ("IS", "Исландия", "ISK"), ("IE", "Ирландия", "EUR"), ("IT", "Италия", "EUR"), ("LV", "Латвия", "EUR"),
-            ("LI", "Лихтенштейн", "CHF"), ("LT", "Литва", "EUR"), ("LU", "Люксембург", "EUR"), ("MT", "Мальта", "EUR"),
-            ("MC", "Монако", "EUR"), ("ME", "Черногория", "EUR"), ("NL", "Нидерланды", "EUR"), ("MK", "Северная Македония", "MKD"),
-            ("NO", "Норвегия", "NOK"), ("PL", "Польша", "PLN"), ("PT", "Португалия", "EUR"), ("RO", "Румыния", "RON"),
-            ("SM", "Сан-Марино", "EUR"), ("RS", "Сербия", "RSD"), ("SK", "Словакия", "EUR"), ("SI", "Словения", "EUR"),
-            ("ES", "Испания", "EUR"), ("SE", "Швеция", "SEK"), ("CH", "Швейцария", "CHF"), ("GB", "Великобритания", "GBP"),
-            ("VA", "Ватикан", "EUR"), ("TR", "Турция", "TRY"),
+            ("RU", "Россия"), ("UA", "Украина"), ("BY", "Беларусь"), ("KZ", "Казахстан"),
+            ("AM", "Армения"), ("AZ", "Азербайджан"), ("GE", "Грузия"), ("KG", "Киргизия"),
+            ("MD", "Молдова"), ("TJ", "Таджикистан"), ("TM", "Туркмения"), ("UZ", "Узбекистан"),
+            ("AL", "Албания"), ("AD", "Андорра"), ("AT", "Австрия"), ("BE", "Бельгия"),
+            ("BA", "Босния и Герцеговина"), ("BG", "Болгария"), ("HR", "Хорватия"), ("CY", "Кипр"),
+            ("CZ", "Чехия"), ("DK", "Дания"), ("EE", "Эстония"), ("FI", "Финляндия"),
+            ("FR", "Франция"), ("DE", "Германия"), ("GR", "Греция"), ("HU", "Венгрия"),
+            ("IS", "Исландия"), ("IE", "Ирландия"), ("IT", "Италия"), ("LV", "Латвия"),
+            ("LI", "Лихтенштейн"), ("LT", "Литва"), ("LU", "Люксембург"), ("MT", "Мальта"),
+            ("MC", "Монако"), ("ME", "Черногория"), ("NL", "Нидерланды"), ("MK", "Северная Македония"),
+            ("NO", "Норвегия"), ("PL", "Польша"), ("PT", "Португалия"), ("RO", "Румыния"),
+            ("SM", "Сан-Марино"), ("RS", "Сербия"), ("SK", "Словакия"), ("SI", "Словения"),
+            ("ES", "Испания"), ("SE", "Швеция"), ("CH", "Швейцария"), ("GB", "Великобритания"),
+            ("VA", "Ватикан"), ("TR", "Турция"),
         ];
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace GarteZo.Helpers
         {
             var util = PhoneNumberUtil.GetInstance();
             return Countries
-                .Select(c => new EuropeCisCountryItem { Code = c.Code, Name = c.Name, Currency = c.Currency, Phone = "+" + util.GetCountryCodeForRegion(c.Code) })
+                .Select(c => new EuropeCisCountryItem { Code = c.Code, Name = c.Name, Currency = new RegionInfo(c.Code).ISOCurrencySymbol, Phone = "+" + util.GetCountryCodeForRegion(c.Code) })
                 .OrderBy(c => c.Name, StringComparer.CurrentCulture)
                 .ToList();
         }
@@ -163,7 +163,7 @@ namespace GarteZo.Helpers
             try
             {
                 var util = PhoneNumberUtil.GetInstance();
-                var number = util.Parse(phone, countryCode?.ToUpperInvariant());
+                var number = util.Parse(phone, countryCode);
                 if (!util.IsValidNumber(number))
                     return false;
                 e164Digits = util.Format(number, PhoneNumberFormat.E164).TrimStart('+');

@@ -10,8 +10,6 @@ namespace TorsaRix.Helpers
     /// </summary>
     public static class CoreServiceApi
     {
-        public const string ApiKeyHeader = "X-Api-Key";
-
         /// <summary>
         /// Client for short calls: exports, lists, deletes, components, guests.
         /// </summary>
@@ -40,7 +38,7 @@ namespace TorsaRix.Helpers
 
             var request = new HttpRequestMessage(method, baseUrl.TrimEnd('/') + relativeUrl);
             if (!string.IsNullOrEmpty(CommonHelper.CoreServiceApiKey))
-                request.Headers.Add(ApiKeyHeader, CommonHelper.CoreServiceApiKey);
+                request.Headers.Add("X-Api-Key", CommonHelper.CoreServiceApiKey);
             return request;
         }
 

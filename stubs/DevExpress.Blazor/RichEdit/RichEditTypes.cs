@@ -2,7 +2,7 @@
 namespace DevExpress.Blazor.RichEdit
 {
     public enum DocumentFormat { OpenXml }
-    public enum ViewType { Simple, PrintLayout }
+    public enum ViewType { PrintLayout }
 
     public interface IRibbonTab
     {

@@ -10,7 +10,8 @@ namespace CoreService;
 /// Builds the server without running it, so tests can start it in-process. Settings (command line
 /// or CORESERVICE_* environment): urls (default http://127.0.0.1:5080), ApiKey (default
 /// garte-dev-key; empty turns the check off), Seed (default seed.json beside the binaries),
-/// TelegramLog (default telegram-messages.log in the current directory).
+/// TelegramLog (default telegram-messages.log in the working directory; dotnet run from the
+/// repository root runs this project in its own folder, so there stubs/CoreService/telegram-messages.log).
 /// </summary>
 public static class CoreServiceHost
 {

@@ -287,7 +287,8 @@ namespace DevExpress.Xpo
             var args = info.Members.Select(m => DbValue.ToDb(m.GetValue(obj))).ToList();
             string sql = insert
                 ? $"INSERT INTO \"{info.TableName}\" ({string.Join(", ", info.Members.Select(m => $"\"{m.Name}\""))}) VALUES ({string.Join(", ", args.Select((_, i) => "@w" + i))}); SELECT last_insert_rowid()"
-                : $"UPDATE \"{info.TableName}\" SET {string.Join(", ", info.Members.Select((m, i) => $"\"{m.Name}\" = @w{i}"))} WHERE \"Oid\" = {obj.Oid}";
+                : $"UPDATE \"{info.TableName}\" SET {string.Join(", ", info.Members.Select((m, i) => $"\"{m.Name}\" = @w{i}"))} WHERE \"Oid\" = @w{args.Count}";
+            if (!insert) args.Add(obj.Oid);
             using var command = Command(sql, args);
             object? result = command.ExecuteScalar();
             if (insert) obj.SetOid(Convert.ToInt32(result, CultureInfo.InvariantCulture));

@@ -10,7 +10,7 @@ namespace DevExpress.Data.Filtering
     public enum BinaryOperatorType
     {
         Equal,
-        LessOrEqual,
+        Less,
         GreaterOrEqual,
         Multiply
     }
@@ -115,7 +115,7 @@ namespace DevExpress.Data.Filtering
             return OperatorType switch
             {
                 BinaryOperatorType.Equal => c == 0,
-                BinaryOperatorType.LessOrEqual => c <= 0,
+                BinaryOperatorType.Less => c < 0,
                 _ => c >= 0
             };
         }
@@ -125,7 +125,7 @@ namespace DevExpress.Data.Filtering
             string? op = OperatorType switch
             {
                 BinaryOperatorType.Equal => "=",
-                BinaryOperatorType.LessOrEqual => "<=",
+                BinaryOperatorType.Less => "<",
                 BinaryOperatorType.GreaterOrEqual => ">=",
                 _ => null
             };

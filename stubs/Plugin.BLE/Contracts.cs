@@ -24,6 +24,8 @@ namespace Plugin.BLE.Abstractions.Contracts
         IReadOnlyList<IDevice> GetSystemConnectedOrPairedDevices();
 
         Task ConnectToDeviceAsync(IDevice device, ConnectParameters connectParameters);
+
+        Task DisconnectDeviceAsync(IDevice device);
     }
 
     /// <summary>

@@ -4,9 +4,13 @@ using System.Text;
 namespace System.Drawing
 {
     /// <summary>
-    /// A font by family name and size in points; the printed text does not depend on it.
+    /// A font by family name and size in points; the printed text does not depend on it. It holds
+    /// no system handle, so disposing it releases nothing.
     /// </summary>
-    public sealed record Font(string Name, float Size);
+    public sealed record Font(string Name, float Size) : IDisposable
+    {
+        public void Dispose() { }
+    }
 
     /// <summary>
     /// A brush of one colour; the printed text does not depend on it.

@@ -40,9 +40,10 @@ namespace System.Drawing.Printing
 
     /// <summary>
     /// A print job of one page. Print() raises PrintPage and appends the page's text to the
-    /// printer's file (usb-&lt;name&gt;.txt in GARTEZO_DEVICE_OUT).
+    /// printer's file (usb-&lt;name&gt;.txt in GARTEZO_DEVICE_OUT). It holds no system resource, so
+    /// disposing it releases nothing.
     /// </summary>
-    public sealed class PrintDocument
+    public sealed class PrintDocument : IDisposable
     {
         private static readonly object OutputLock = new object();
 
@@ -66,5 +67,7 @@ namespace System.Drawing.Printing
                 File.AppendAllText(DeviceSettings.File($"usb-{printer}.txt"), text.ToString());
             }
         }
+
+        public void Dispose() { }
     }
 }

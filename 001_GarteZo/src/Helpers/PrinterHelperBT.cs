@@ -2,6 +2,7 @@ using Plugin.BLE;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 using System.Runtime.CompilerServices;
 using System.Linq;
@@ -220,17 +221,16 @@ namespace GarteZo.Helpers
         /// Connects to the named printer and sends the whole job to the first writable
         /// characteristic it finds, then stops. If the name is not in the list, nothing is printed.
         /// </summary>
-        static async Task PrintTextOnAndroid(string printer, string text, int oid)
+        static async Task PrintTextOnAndroid(string printer, string text, int oid, bool isRetry = false)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Encoding encoding = Encoding.GetEncoding("windows-1251");
             IAdapter adapter = CrossBluetoothLE.Current.Adapter;
             ConnectParameters connectParamters = new ConnectParameters(false, true);
+            var targetDevice = FindDeviceByName(printer);
 
             try
             {
-                var targetDevice = FindDeviceByName(printer);
-
                 if (targetDevice != null)
                 {
                     // This call takes no cancellation token, so it waits for as long as the
@@ -268,8 +268,10 @@ namespace GarteZo.Helpers
                                 catch (Exception)
                                 {
                                     // On a write failure, it rebuilds the device list and then
-                                    // calls itself again. There is no limit on the retries, so a
-                                    // printer that keeps failing will keep the loop running.
+                                    // calls itself once more; a second failure ends the job.
+                                    if (isRetry)
+                                        return;
+
                                     lock (BleListLock)
                                     {
                                         lstDevice.Clear();
@@ -284,7 +286,7 @@ namespace GarteZo.Helpers
 
                                     await RefreshBleDeviceListAsync().ConfigureAwait(false);
 
-                                    await PrintTextOnAndroid(printer, text, oid);
+                                    await PrintTextOnAndroid(printer, text, oid, true);
                                 }
 
                                 // Returns after the first writable characteristic, whether the
@@ -299,13 +301,19 @@ namespace GarteZo.Helpers
             {
                 return;
             }
+            finally
+            {
+                // The connection is closed after every job, printed or not, so none stays open.
+                if (targetDevice != null)
+                    await adapter.DisconnectDeviceAsync(targetDevice);
+            }
         }
 
         /// <summary>
-        /// Same job sequence as on Android, except that it does not connect explicitly first. It
-        /// relies on the device object from the scan.
+        /// Same job sequence as on Android, except that it does not connect explicitly first (nor
+        /// disconnect after). It relies on the device object from the scan.
         /// </summary>
-        static async Task PrintTextOnWindows(string printer, string text, int oid)
+        static async Task PrintTextOnWindows(string printer, string text, int oid, bool isRetry = false)
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Encoding encoding = Encoding.GetEncoding("windows-1251");
@@ -342,6 +350,10 @@ namespace GarteZo.Helpers
                                 }
                                 catch (Exception)
                                 {
+                                    // One retry after a rescan; a second failure ends the job.
+                                    if (isRetry)
+                                        return;
+
                                     lock (BleListLock)
                                     {
                                         lstDevice.Clear();
@@ -349,7 +361,7 @@ namespace GarteZo.Helpers
 
                                     await RefreshBleDeviceListAsync().ConfigureAwait(false);
 
-                                    await PrintTextOnWindows(printer, text, oid);
+                                    await PrintTextOnWindows(printer, text, oid, true);
                                 }
 
                                 return;
@@ -420,9 +432,9 @@ namespace GarteZo.Helpers
                 }
 
                 text += $"{count.ToString()}.{itemd.Name} {n}";
-                // Each item is always printed as a quantity of 1. The ".00" is added literally, so
-                // a price that has a fractional part will show both that fraction and ".00".
-                text += $"   1 шт. x {sum}.00 ={sum}.00 руб.{n}";
+                // Each item is always printed as a quantity of 1. Amounts have two decimals after a
+                // point, so 47.5 prints as 47.50.
+                text += string.Create(CultureInfo.InvariantCulture, $"   1 шт. x {sum:0.00} ={sum:0.00} руб.{n}");
 
                 if (itemd.Sugar != 0)
                 {
@@ -438,7 +450,7 @@ namespace GarteZo.Helpers
             }
 
             text += "-----------------------" + (n);
-            text += $"ВСЕГО:               {recieptModel.Total}.00 руб.";
+            text += string.Create(CultureInfo.InvariantCulture, $"ВСЕГО:               {recieptModel.Total:0.00} руб.");
 
             string space = GetSpaceDownString();
 

@@ -32,7 +32,7 @@ namespace GarteZo.Helpers
         {
             try
             {
-                PrintDocument print = new PrintDocument();
+                using PrintDocument print = new PrintDocument();
                 print.PrintPage += (s, e) => PrintOnUSB(s, e, recieptModel);
                 print.DefaultPageSettings.PrinterSettings.PrinterName = printer;
                 print.Print();
@@ -54,8 +54,10 @@ namespace GarteZo.Helpers
                 string text = PrinterHelperBT.CreateTextForPrinter(recieptModel);
 
                 string oid = recieptModel.Oid.ToString();
-                e.Graphics!.DrawString(oid, new Font("Arial", 30), Brushes.Black, 0, 10);
-                e.Graphics.DrawString(text, new Font("Arial", 9), Brushes.Black, 0, 80);
+                using var fontOid = new Font("Arial", 30);
+                using var fontText = new Font("Arial", 9);
+                e.Graphics!.DrawString(oid, fontOid, Brushes.Black, 0, 10);
+                e.Graphics.DrawString(text, fontText, Brushes.Black, 0, 80);
             }
             catch
             {

@@ -59,6 +59,11 @@ namespace GarteZo.Helpers
                     return true;
                 }
 
+                if (DeviceInfo.Platform == DevicePlatform.Android)
+                {
+                    return await Permissions.RequestAsync<Permissions.Microphone>() == PermissionStatus.Granted;
+                }
+
                 return await WindowsMicrophonePermissionHelper.RequestAccessAsync();
             }
             catch (Exception ex)
@@ -78,6 +83,11 @@ namespace GarteZo.Helpers
 
             try
             {
+                if (DeviceInfo.Platform == DevicePlatform.Android)
+                {
+                    return await Permissions.CheckStatusAsync<Permissions.Microphone>() == PermissionStatus.Granted;
+                }
+
                 return await WindowsMicrophonePermissionHelper.HasAccessAsync();
             }
             catch

@@ -30,9 +30,9 @@ namespace GarteZo.Services
         }
 
         /// <summary>
-        /// If the setting is missing, it returns an empty string for string types, the first enum
-        /// value for PrinterType, and 0 converted to T for everything else. For any other enum
-        /// type, or a type that cannot be converted, Convert will throw.
+        /// If the setting is missing, it returns an empty string for string types, the enum value 0
+        /// for PrinterType or an enum type, and 0 converted to T for everything else. For a type
+        /// that cannot be converted, Convert will throw.
         /// </summary>
         public T GetSettingValue<T>(EnSettingName settingName)
         {
@@ -50,7 +50,7 @@ namespace GarteZo.Services
                     return (T)(object)string.Empty;
                 }
 
-                if (settingName == EnSettingName.PrinterType)
+                if (settingName == EnSettingName.PrinterType || typeof(T).IsEnum)
                 {
                     return (T)Enum.ToObject(typeof(T), 0);
                 }
@@ -60,9 +60,10 @@ namespace GarteZo.Services
 
             object val = settings.Value;
 
-            if (settingName == EnSettingName.PrinterType)
+            if (settingName == EnSettingName.PrinterType || typeof(T).IsEnum)
             {
-                // PrinterType is stored as the text of the enum name, so it has to be parsed back
+                // PrinterType and other enums (such as the SalaryScheme flags) are stored as the
+                // enum's text, e.g. "DayRate, PercentBonus" or "3", so they have to be parsed back
                 // into the enum rather than converted.
                 return (T)Enum.Parse(typeof(T), val.ToString()!);
             }

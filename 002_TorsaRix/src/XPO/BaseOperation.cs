@@ -241,12 +241,12 @@ public sealed class BaseOperationDTO {
         EnTypeOperation[] arrMoneys = TorsaRix.Helpers.EnumHelper.GetArrayMoneyOperation()
                                 .Where(x => !exclude.Contains(x))
                                 .ToArray();
-        // The upper bound is inclusive, so an operation stamped exactly at the next midnight is
-        // also included.
+        // The upper bound is exclusive, so an operation stamped exactly at the next midnight
+        // belongs to tomorrow.
         CriteriaOperator opCriteria = CriteriaOperator.And(
             new BinaryOperator(nameof(XPO.BarName), barNameOid),
             new BinaryOperator(nameof(XPO.BaseOperation.Date), DateTime.Today.Date, BinaryOperatorType.GreaterOrEqual),
-            new BinaryOperator(nameof(XPO.BaseOperation.Date), DateTime.Today.Date.AddDays(1), BinaryOperatorType.LessOrEqual),
+            new BinaryOperator(nameof(XPO.BaseOperation.Date), DateTime.Today.Date.AddDays(1), BinaryOperatorType.Less),
             new InOperator(nameof(XPO.BaseOperation.TypeOperation), arrMoneys)
         );
         // Collection loads lazily; the query runs when Select enumerates it below.

@@ -74,13 +74,15 @@ namespace TorsaRix.XPO
         public static List<WorkTimeDTO> CreateWorkTimeDTO(UnitOfWork uow, int barNameOid)
         {
             // The Oid fields and the Staff and BarName lookups rely on the query provider
-            // resolving the references; the Oid fields are left at 0 in the result.
+            // resolving the references.
             return uow.Query<WorkTime>()
                 .Where(x => x.BarName.Oid == barNameOid && x.Date.Date == DateTime.Today.Date)
                 .Select(x => new WorkTimeDTO()
                 {
                     Date = x.Date,
+                    BarNameOid = x.BarName.Oid,
                     BarName = x.BarName.Name,
+                    StaffOid = x.Staff.Oid,
                     Staff = x.Staff.Name!.ToString()!,
                     WorkHours = x.WorkHours,
                     LocalGuid = x.LocalGuid

@@ -158,8 +158,9 @@ namespace GarteZo.Components.Pages
             catch (Exception ex)
             {
                 // Exceptions from claiming, saving or the follow-up flow all surface as text in
-                // the pairing popup.
+                // the pairing popup, shown again if the follow-up flow had hidden it.
                 pairError = ex.Message;
+                showPairingModal = true;
             }
             finally
             {

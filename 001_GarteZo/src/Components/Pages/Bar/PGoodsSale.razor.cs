@@ -230,6 +230,7 @@ namespace GarteZo.Components.Pages.Bar
             if (!CanUseCashback)
             {
                 isCashBack = false;
+                CalculateAllAmount();
                 ResetCashbackConfirmation();
                 if (showWarning)
                     await CommonAppHelper.MessageBoxInfo(
@@ -754,9 +755,9 @@ namespace GarteZo.Components.Pages.Bar
                 await SyncCashbackStateAsync(showWarning: false);
                 await InvokeAsync(StateHasChanged);
             }
-            catch
+            catch (Exception ex)
             {
-                // ignore
+                await CommonAppHelper.MessageBoxInfo(dialogService, ex.Message);
             }
 
 
@@ -789,6 +790,7 @@ namespace GarteZo.Components.Pages.Bar
 
                 using var req = CoreServiceApi.CreateRequest(HttpMethod.Get, requestUrl);
                 using var resp = await CoreServiceApi.HttpLongTime.SendAsync(req).ConfigureAwait(false);
+                resp.EnsureSuccessStatusCode();
                 var json = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
                 aiResponse = json;
             }

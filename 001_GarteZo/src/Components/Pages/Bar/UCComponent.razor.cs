@@ -86,16 +86,13 @@ public partial class UCComponent
                 using var resp = await CoreServiceApi.Http.SendAsync(req).ConfigureAwait(false);
                 resp.EnsureSuccessStatusCode();
             }
+            // Only a stored receipt closes the page; after a failure it stays open with the
+            // entered quantities, so the user can save again.
+            await InvokeAsync(() => { OnSaved.InvokeAsync(); }); // закрываем страницу
         }
         catch (Exception ex)
         {
             await InvokeAsync(() => CommonAppHelper.MessageBoxInfo(dialogService, ex.Message));
-        }
-        finally
-        {
-            // Runs on success and on failure alike, so the parent closes the page even after a
-            // failed post.
-            await InvokeAsync(() => { OnSaved.InvokeAsync(); }); // закрываем страницу
         }
     }
     void OnCustomizeEditModel(GridCustomizeEditModelEventArgs e)

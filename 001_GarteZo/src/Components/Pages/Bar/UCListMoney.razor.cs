@@ -53,6 +53,7 @@ namespace GarteZo.Components.Pages.Bar
                 isLoadingCheck = true;
                 await InvokeAsync(StateHasChanged);
 
+                var isRemoved = false;
                 try
                 {
                     try
@@ -70,7 +71,8 @@ namespace GarteZo.Components.Pages.Bar
                         // Удаляем на сервере (HTTP)
                         using var resp = await TorsaRix.Helpers.CoreServiceApi.Http.SendAsync(
                             TorsaRix.Helpers.CoreServiceApi.CreateRequest(HttpMethod.Delete, url)
-                        ).ConfigureAwait(false);
+                        );
+                        isRemoved = resp.IsSuccessStatusCode;
                     }
                     catch
                     {
@@ -80,22 +82,24 @@ namespace GarteZo.Components.Pages.Bar
                 finally
                 {
                     // The local delete runs in finally, so it happens whether the server call
-                    // succeeded, failed or returned an error status; the response status is never
-                    // checked. A missing local row is skipped by the null-conditional and the
-                    // commit still runs.
+                    // succeeded, failed or returned an error status. A missing local row is
+                    // skipped by the null-conditional and the commit still runs.
                     using (var uow = ConnectionHelper.GetLocalUnitOfWork())
                     {
-                        uow.FindObject<BaseOperation>(
+                        var local = uow.FindObject<BaseOperation>(
                             CriteriaOperator.Parse(
                                 nameof(BaseOperation.LocalGuid) + " == ?",
-                                baseOperationDTO.LocalGuid))
-                           ?.Delete();
+                                baseOperationDTO.LocalGuid));
+                        local?.Delete();
 
                         uow.CommitChanges();
 
                         // The row is removed from the bound list only after the local commit, so
-                        // the grid keeps showing it if the commit throws.
-                        lstBaseOperationDTO.Remove(baseOperationDTO);
+                        // the grid keeps showing it if the commit throws, and only if the server
+                        // deleted it or it was still local (not yet exported): a failed delete of
+                        // a sent row stays visible.
+                        if (isRemoved || local != null)
+                            lstBaseOperationDTO.Remove(baseOperationDTO);
                     }
                     isLoadingCheck = false;
                     await InvokeAsync(StateHasChanged);

@@ -19,6 +19,8 @@ public class UCMoneyOperation : ComponentBase, IDisposable
 {
     [Inject]
     private IStringLocalizer<Strings> L { get; set; } = null!;
+    [Inject]
+    private IDialogService dialogService { get; set; } = null!;
 
     [Parameter]
     public EventCallback OnSaved { get; set; }
@@ -104,10 +106,12 @@ public class UCMoneyOperation : ComponentBase, IDisposable
 
     private void EditCurrent()
     {
-        // With no operation to edit, selectedBaseOperation stays null and OnShownNewOperationForm,
-        // called next, dereferences it.
+        // With no operation to edit, the form opens for a new operation instead.
         if (CommonAppHelper.MoneyBaseOperation == null)
+        {
+            CreateNew();
             return;
+        }
 
         // Editing uses its own unit of work, so commits affect only this edited operation; it is
         // disposed after save and again in Dispose.
@@ -147,6 +151,8 @@ public class UCMoneyOperation : ComponentBase, IDisposable
             case EnTypeOperation.MoneyOutput:
             case EnTypeOperation.MoneyInput:
             case EnTypeOperation.MoneyInputMorning:
+            case EnTypeOperation.MoneyGoodsPlus:
+            case EnTypeOperation.SalaryBonus:
                 tmpTextContractor = selectedBaseOperation.Staff?.Name;
                 break;
             // Types not listed here show an empty contractor text, which CreateOperation treats as
@@ -178,9 +184,10 @@ public class UCMoneyOperation : ComponentBase, IDisposable
         // The type is written to the operation immediately, before saving, so the switch in
         // OnShownNewOperationForm and CreateOperation see it.
         selectedBaseOperation.TypeOperation = (EnTypeOperation)typeOperation.Type;
-        // The previous list is dropped so a supplier cannot stay selectable after the type
-        // switches to staff or expenses.
+        // The previous list and pick are dropped so a supplier cannot stay selectable, or
+        // selected, after the type switches to staff or expenses.
         listContractor.Clear();
+        selectedContractor = null;
 
         if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.GoodsPayment)
         {
@@ -223,7 +230,11 @@ public class UCMoneyOperation : ComponentBase, IDisposable
             return;
 
         // Exact type comparison, not "is": a subclass of Staff, Expenses or Supplier matches no
-        // branch and the operation is saved with no counterparty link.
+        // branch and the operation is saved with no counterparty link. A link of another kind,
+        // kept from before an edit changed the type, is cleared first.
+        selectedBaseOperation.Staff = null;
+        selectedBaseOperation.Expenses = null;
+        selectedBaseOperation.Supplier = null;
         if (selectedContractor.GetType() == typeof(Staff))
             selectedBaseOperation.Staff = selectedContractor.Session.GetObjectByKey<Staff>(selectedContractor.Oid);
         else if (selectedContractor.GetType() == typeof(Expenses))
@@ -232,13 +243,12 @@ public class UCMoneyOperation : ComponentBase, IDisposable
             selectedBaseOperation.Supplier = selectedContractor.Session.GetObjectByKey<Supplier>(selectedContractor.Oid);
 
         // Persisting locally comes first so the queued export can pick the row up; a failed commit
-        // is swallowed, so the form still enqueues the export and raises OnSaved.
-        try { (selectedBaseOperation.Session as UnitOfWork)?.CommitChanges(); } catch (Exception) { } // буде експортовано через ExportHelper.ExportMoney()
+        // is shown and the form stays open, with no export and no OnSaved.
+        try { (selectedBaseOperation.Session as UnitOfWork)?.CommitChanges(); } catch (Exception ex) { await CommonAppHelper.MessageBoxInfo(dialogService, ex.Message); return; } // буде експортовано через ExportHelper.ExportMoney()
         NetworkOutboxHelper.TryEnqueueExport(() => ExportHelper.ExportMoney(), "ExportMoneyAfterCreate");
         // Only the edit-mode unit of work is released here; uowL stays open until Dispose.
         uow?.Dispose();
 
-        // The parent is notified even when the commit failed silently above.
         await OnSaved.InvokeAsync();
     }
 

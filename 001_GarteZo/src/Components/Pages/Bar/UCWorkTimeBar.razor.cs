@@ -127,8 +127,10 @@ namespace GarteZo.Components.Pages.Bar
                 await InvokeAsync(StateHasChanged);
 
                 // The remote delete's outcome, whether success, error status or exception, never
-                // stops the local delete in the finally block. The row is always removed locally
-                // and the loading panel is always cleared.
+                // stops the local delete in the finally block. The row leaves the list only if the
+                // server deleted it or it was still local (not yet exported), so a failed delete of
+                // a sent row stays visible. The loading panel is always cleared.
+                var isRemoved = false;
                 try
                 {
                     try
@@ -141,8 +143,8 @@ namespace GarteZo.Components.Pages.Bar
                                  .AddQueryString($"/api/worktime/remove/{wt.LocalGuid}", parameters);
 
                         using var resp = await CoreServiceApi.Http
-                                        .SendAsync(CoreServiceApi.CreateRequest(HttpMethod.Delete, url))
-                                        .ConfigureAwait(false);
+                                        .SendAsync(CoreServiceApi.CreateRequest(HttpMethod.Delete, url));
+                        isRemoved = resp.IsSuccessStatusCode;
                     }
                     catch { }
                 }
@@ -156,7 +158,8 @@ namespace GarteZo.Components.Pages.Bar
                         workTime?.Delete();
                         uow.CommitChanges();
 
-                        lstWorkTime.Remove(wt);
+                        if (isRemoved || workTime != null)
+                            lstWorkTime.Remove(wt);
                     }
                     isLoadingCheck = false;
                     await InvokeAsync(StateHasChanged);
@@ -189,7 +192,7 @@ namespace GarteZo.Components.Pages.Bar
             {
                 // On any failure, the list is rebuilt from local data for the current bar.
                 return new BindingList<WorkTimeDTO>(
-                    WorkTimeDTO.CreateWorkTimeDTO(ConnectionHelper.GetLocalUnitOfWork(), CommonAppHelper.BarNameOid)
+                    WorkTimeDTO.CreateWorkTimeDTO(uow, CommonAppHelper.BarNameOid)
                 );
             }
         }

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using Bunit;
+using DevExpress.Blazor;
 using DevExpress.Xpo;
 using GarteZo.Components.Layout;
 using GarteZo.Helpers;
@@ -22,6 +24,15 @@ public sealed class CashJobsTests(AppFixture app)
     {
         using var ctx = await FreshAsync();
         var cut = Layout(ctx, "Денежная операция");
+        // A supplier picked, the type changed to a staff one and a name typed without a pick.
+        Pick(cut, 1, "Оплата поставщику");
+        Pick(cut, 2, "Молочная ферма");
+        Pick(cut, 1, "Зарплата");
+        await cut.InvokeAsync(() => cut.FindComponents<DxComboBox<BaseCatalog, BaseCatalog>>()[0].Instance.TextChanged.InvokeAsync("Петров Олег"));
+        cut.Find(".dxs-popup input[type=number]").Change("150");
+        Save(cut);
+        Assert.Single(cut.FindAll(".dxs-popup"));
+
         Pick(cut, 1, "Затраты");
         Pick(cut, 2, "Вода");
         cut.Find(".dxs-popup input[type=text]:not([disabled])").Change("бутыли");
@@ -67,6 +78,7 @@ public sealed class CashJobsTests(AppFixture app)
         Assert.Equal(0, LocalCount<BaseOperation>());
         Menu(cut, "Журнал операций");
         cut.WaitForAssertion(() => Assert.Contains("Σ 300", cut.Find(".dxs-popup tfoot").TextContent), Wait);
+        DeleteRefused(cut);
         DeleteFirstRow(cut, 0);
         Assert.Empty(app.CoreData.TodayMoney(1));
     }
@@ -85,6 +97,18 @@ public sealed class CashJobsTests(AppFixture app)
             Row(cut, name).Children[1].Click();
             cut.Find(".dxs-popup tbody input").Input(amount);
             cut.Find(".dxs-popup tbody input").Blur();
+        }
+        // Saved while the server is down: the error is shown and the page stays open with the amounts.
+        await app.StopCoreAsync();
+        try
+        {
+            Save(cut);
+            cut.WaitForAssertion(() => Assert.Contains("Connection refused", cut.Find("[role=dialog]").TextContent), Wait);
+            cut.Find("[role=dialog] button").Click();
+        }
+        finally
+        {
+            await app.StartCoreAsync();
         }
         Save(cut);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".dxs-popup")), Wait);
@@ -144,6 +168,7 @@ public sealed class CashJobsTests(AppFixture app)
         var shift = Assert.Single(app.CoreData.TodayWorkTimes(1));
         Assert.Equal((3, EnWorkHours.A13), (shift.StaffOid, shift.WorkHours));
 
+        DeleteRefused(cut);
         DeleteFirstRow(cut, 0);
         Assert.Empty(app.CoreData.TodayWorkTimes(1));
     }
@@ -213,6 +238,35 @@ public sealed class CashJobsTests(AppFixture app)
         cut.Find(".dxs-popup .grid-row-btn").Click();
         cut.WaitForElement(".dxs-messagebox .dxs-btn-primary", Wait).Click();
         cut.WaitForAssertion(() => Assert.Equal(left, cut.FindAll(".dxs-popup tbody tr").Count), Wait);
+    }
+
+    /// <summary>The first row's delete while the server refuses it (another tenant's id): the sent row stays listed.</summary>
+    private static void DeleteRefused(IRenderedComponent<MainLayout> cut)
+    {
+        // The delete's answer, after which the list only waits for the handler to finish.
+        var answered = new TaskCompletionSource();
+        using var listener = new ActivityListener
+        {
+            ShouldListenTo = s => s.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStopped = a => { if ((string?)a.GetTagItem("http.request.method") == "DELETE") answered.TrySetResult(); }
+        };
+        ActivitySource.AddActivityListener(listener);
+        var userId = CommonAppHelper.UserId;
+        CommonAppHelper.UserId = "another-tenant";
+        try
+        {
+            var rows = cut.FindAll(".dxs-popup tbody tr").Count;
+            cut.Find(".dxs-popup .grid-row-btn").Click();
+            cut.WaitForElement(".dxs-messagebox .dxs-btn-primary", Wait).Click();
+            Assert.True(answered.Task.Wait(Wait));
+            cut.WaitForAssertion(() => Assert.DoesNotContain("Загрузка данных", cut.Find(".dxs-popup").TextContent), Wait);
+            Assert.Equal(rows, cut.FindAll(".dxs-popup tbody tr").Count);
+        }
+        finally
+        {
+            CommonAppHelper.UserId = userId;
+        }
     }
 
     private static AngleSharp.Dom.IElement Row(IRenderedComponent<MainLayout> cut, string name) =>

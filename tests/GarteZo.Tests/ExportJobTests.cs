@@ -66,6 +66,21 @@ public sealed class ExportJobTests(AppFixture app)
             await app.StartCoreAsync();
         }
 
+        // A server that refuses every record (another tenant's id): each stays for the next run.
+        var userId = CommonAppHelper.UserId;
+        CommonAppHelper.UserId = "another-tenant";
+        try
+        {
+            for (var until = DateTime.Now.AddSeconds(20); posts.Where(p => p.EndsWith(" 403")).Distinct().Count() < 4 && DateTime.Now < until; await Task.Delay(50))
+                await ExportAll();
+            Assert.Equal(4, LocalCount());
+        }
+        finally
+        {
+            CommonAppHelper.UserId = userId;
+        }
+        posts.Clear();
+
         // Two runs at once; the periodic worker may hold a kind, so run until everything is gone.
         await Task.WhenAll(ExportAll(), ExportAll());
         for (var until = DateTime.Now.AddSeconds(20); LocalCount() > 0 && DateTime.Now < until; await Task.Delay(50))

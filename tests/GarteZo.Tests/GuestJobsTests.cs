@@ -167,6 +167,13 @@ public sealed class GuestJobsTests(AppFixture app)
         page.Button("Отмена").Click();
         Assert.Empty(page.Cut.FindAll(".dxs-popup"));
         Assert.Null(page.Cut.Find(".payment-checkbox-item-new-line input").GetAttribute("checked"));
+
+        // Ticked when the balance does not cover the sale: refused, and the full total is due.
+        page.Add("Чізкейк");
+        page.Cut.Find(".payment-checkbox-item-new-line input").Change(true);
+        page.Answer("Кэшбэк", "OK");
+        page.Checkout.Click();
+        await SalePage.EventuallyAsync(() => Assert.Equal((190m, false), (SalePage.ServerSales(app).Single().Sum, SalePage.ServerSales(app)[0].IsCashBack)));
     }
 
     [Fact]

@@ -161,6 +161,18 @@ public sealed class SaleJobsTests(AppFixture app)
             });
             Assert.Equal((145m, EnTypeOperation.GoodsSale), (sum, type));
             Assert.Equal([("Капучино", 70m), ("Лате", 75m)], lines);
+
+            // A printer whose writes keep failing: one retry after a rescan, then the job ends.
+            var deviceOut = Environment.GetEnvironmentVariable("GARTEZO_DEVICE_OUT");
+            Environment.SetEnvironmentVariable("GARTEZO_DEVICE_OUT", BlePath);
+            try
+            {
+                await PrinterHelperBT.PrintRecieptOnBT("MPT-II", new RecieptModel { Oid = 7, Total = 70, ListGoods = [] }).WaitAsync(SalePage.Wait);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GARTEZO_DEVICE_OUT", deviceOut);
+            }
         }
         finally
         {
@@ -296,10 +308,10 @@ public sealed class SaleJobsTests(AppFixture app)
     {
         await app.PrepareAsync(null);
         using var uow = ConnectionHelper.GetLocalUnitOfWork();
-        RecieptModel Receipt(decimal total, bool card) => new()
+        RecieptModel Receipt(decimal total, bool card, decimal price = 75) => new()
         {
             Oid = 5, Total = total, IsCard = card, Clients = new Clients(uow) { Phone = "380671234567" },
-            ListGoods = [new RecieptModelGoods { Name = "Лате", Price = 75 }]
+            ListGoods = [new RecieptModelGoods { Name = "Лате", Price = price }]
         };
         Assert.Contains("380671234567\r\nОплата: карта\r\n", PrinterHelperBT.CreateTextForPrinter(Receipt(75, true)));
         Assert.Contains("Оплата: наличные\r\n", PrinterHelperBT.CreateTextForPrinter(Receipt(75, false)));
@@ -307,5 +319,8 @@ public sealed class SaleJobsTests(AppFixture app)
         Assert.Contains("Оплата: кэшбэк\r\n", cashback);
         Assert.Contains("1 шт. x 0.00 =0.00 руб.", cashback);
         Assert.Contains("ВСЕГО:               0.00 руб.", cashback);
+        var fraction = PrinterHelperBT.CreateTextForPrinter(Receipt(47.5m, false, 47.50m));
+        Assert.Contains("1 шт. x 47.50 =47.50 руб.", fraction);
+        Assert.Contains("ВСЕГО:               47.50 руб.", fraction);
     }
 }

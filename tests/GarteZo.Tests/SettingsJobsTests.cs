@@ -146,5 +146,9 @@ public sealed class SettingsJobsTests(AppFixture app)
         settings.SetSettingValue(EnSettingName.Printer, null!);
         Assert.Equal(7, settings.GetSettingValue<int>(EnSettingName.PrintSpaceCount));
         Assert.Equal("", settings.GetSettingValue<string>(EnSettingName.Printer));
+
+        Assert.Equal(0, (int)settings.GetSettingValue<EnSalaryScheme>(EnSettingName.SalaryScheme));
+        settings.SetSettingValue(EnSettingName.SalaryScheme, EnSalaryScheme.DayRate | EnSalaryScheme.PercentBonus);
+        Assert.Equal(EnSalaryScheme.DayRate | EnSalaryScheme.PercentBonus, settings.GetSettingValue<EnSalaryScheme>(EnSettingName.SalaryScheme));
     }
 }

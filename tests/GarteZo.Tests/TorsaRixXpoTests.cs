@@ -93,7 +93,7 @@ public sealed class TorsaRixXpoTests : IDisposable
     [Fact]
     public void WorkTimeDtoListsTodaysShiftsOfOneBar()
     {
-        int barOid;
+        int barOid, staffOid;
         var guid = Guid.NewGuid();
         using (var uow = Local())
         {
@@ -103,11 +103,12 @@ public sealed class TorsaRixXpoTests : IDisposable
             new WorkTime(uow) { Date = Noon.AddDays(-1), BarName = bar, Staff = staff, WorkHours = EnWorkHours.A6 };
             new WorkTime(uow) { Date = Noon, BarName = new BarName(uow) { Name = "Other" }, Staff = staff, WorkHours = EnWorkHours.A6 };
             uow.CommitChanges();
-            barOid = bar.Oid;
+            (barOid, staffOid) = (bar.Oid, staff.Oid);
         }
         using var read = Local();
         var shift = Assert.Single(WorkTimeDTO.CreateWorkTimeDTO(read, barOid));
         Assert.Equal(("Bar", "Anna", EnWorkHours.A13, guid, Noon), (shift.BarName, shift.Staff, shift.WorkHours, shift.LocalGuid, shift.Date));
+        Assert.Equal((barOid, staffOid), (shift.BarNameOid, shift.StaffOid));
     }
 
     [Fact]

@@ -111,6 +111,15 @@ public sealed class GuestJobsTests(AppFixture app)
         Assert.NotNull(page.Cut.Find(".payment-checkbox-item-new-line input").GetAttribute("disabled"));
         page.Checkout.Click();
         await SalePage.EventuallyAsync(() => Assert.Equal((171m, (int?)2), (SalePage.ServerSales(app).Single().Sum, SalePage.ServerSales(app)[0].ClientsOid)));
+
+        // The guest found after the goods were added, paying by card.
+        page.Add("Капучино");
+        page.Add("Лате");
+        page.Add("Еспресо");
+        FindGuest(page, "79161234567");
+        page.Cut.Find(".payment-checkbox input").Change(true);
+        page.Checkout.Click();
+        await SalePage.EventuallyAsync(() => Assert.Equal((171m, true), (SalePage.ServerSales(app)[1].Sum, SalePage.ServerSales(app)[1].IsCard)));
     }
 
     [Fact]

@@ -117,6 +117,8 @@ namespace GarteZo.Components.Pages.Bar
                 }
                 if (_clients == value) return;
                 _clients = value;
+                // The client's discount applies to the goods already in the cart as well.
+                CalculateAllAmount();
             }
         }
         private string AiPreviewLine
@@ -813,7 +815,8 @@ namespace GarteZo.Components.Pages.Bar
         }
 
         /// <summary>
-        /// Everything tied to a client is reset, including cashback mode and its SMS confirmation.
+        /// Everything tied to a client is reset, including cashback mode and its SMS confirmation,
+        /// and the totals are recalculated without them.
         /// </summary>
         private void ApplyClientClearedState()
         {
@@ -824,6 +827,7 @@ namespace GarteZo.Components.Pages.Bar
             isAiRecommendationsExpanded = false;
             isCashBack = false;
             ResetCashbackConfirmation();
+            CalculateAllAmount();
         }
 
         private static string CssGetGoodsIcon(GoodsPrice? goodsPrice)

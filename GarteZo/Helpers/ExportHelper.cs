@@ -80,8 +80,8 @@ namespace GarteZo.Helpers
             try
             {
                 using var uow = ConnectionHelper.GetLocalUnitOfWork();
-                var orders = uow.Query<DayCloseOperation>();
-                    foreach (var item in orders)
+                var dayCloses = uow.Query<DayCloseOperation>();
+                    foreach (var item in dayCloses)
                     {
                         bool isOk = await ExportDayCloseOperation(item);
                         if (isOk)
@@ -110,8 +110,8 @@ namespace GarteZo.Helpers
             try
             {
                 using var uow = ConnectionHelper.GetLocalUnitOfWork();
-                var orders = uow.Query<WorkTime>();
-                foreach (var item in orders)
+                var workTimes = uow.Query<WorkTime>();
+                foreach (var item in workTimes)
                 {
                     bool isOk = await ExportWorkTime(item);
                     if (isOk)
@@ -149,8 +149,8 @@ namespace GarteZo.Helpers
                     EnTypeOperation.GoodsClear };
                 // A type added to EnTypeOperation later is exported as money unless it is listed
                 // above.
-                var orders = uow.Query<BaseOperation>().Where(x => !excludeList.Contains(x.TypeOperation));
-                foreach (var item in orders)
+                var moneyOperations = uow.Query<BaseOperation>().Where(x => !excludeList.Contains(x.TypeOperation));
+                foreach (var item in moneyOperations)
                 {
                     bool isOk = await ExportMoneyOperation(item);
                     if (isOk)
@@ -181,13 +181,13 @@ namespace GarteZo.Helpers
             {
                 using var req = CoreServiceApi.CreateRequest(HttpMethod.Post, "/api/sale/add");
                 var listGoodsSaleSpecificationDTOs = new List<GoodsSaleSpecificationDTO>();
-                foreach (var listGoodsSaleSpec in baseOperation.XPCGoodsSpecification)
+                foreach (var goodsSaleSpec in baseOperation.XPCGoodsSpecification)
                 {
                     listGoodsSaleSpecificationDTOs.Add(new GoodsSaleSpecificationDTO
                     {
-                        GoodsOid = listGoodsSaleSpec.Goods.Oid,
-                        Price = listGoodsSaleSpec.Price,
-                        IsHappyHours = listGoodsSaleSpec.IsHappyHours,
+                        GoodsOid = goodsSaleSpec.Goods.Oid,
+                        Price = goodsSaleSpec.Price,
+                        IsHappyHours = goodsSaleSpec.IsHappyHours,
                     });
                 }
 

@@ -133,7 +133,7 @@ namespace GarteZo.Components.Layout
 
         private async Task CloseApplication()
         {
-            var okToSave = await DialogService.ConfirmAsync(
+            var exitConfirmed = await DialogService.ConfirmAsync(
                 new DevExpress.Blazor.MessageBoxOptions
                 {
                     Text = L["Layout_ExitConfirmShort"].Value,
@@ -149,7 +149,7 @@ namespace GarteZo.Components.Layout
 
             // ConfirmAsync returns a nullable bool, so only an explicit Yes closes the app. A
             // dismissed dialog counts as No.
-            if (okToSave == true)
+            if (exitConfirmed == true)
                 Microsoft.Maui.Controls.Application.Current?.Quit();
         }
 

@@ -195,8 +195,8 @@ public class UCMoneyOperation : ComponentBase, IDisposable
             // Contractors are loaded through the operation's own session so the chosen object
             // belongs to the same unit of work that gets committed.
             var suppliers = new XPCollection<Supplier>(selectedBaseOperation.Session, CriteriaOperator.Parse("IsActive == true"));
-            foreach (var scrap in suppliers.OrderBy(x => x.Name))
-                listContractor.Add(scrap);
+            foreach (var supplier in suppliers.OrderBy(x => x.Name))
+                listContractor.Add(supplier);
         }
         else if ((EnTypeOperation)typeOperation.Type == EnTypeOperation.MoneyExpenses)
         {

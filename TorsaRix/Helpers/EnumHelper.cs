@@ -117,7 +117,7 @@ namespace TorsaRix.Helpers
             return GetArraySalaryOperation().Select(t => new EnWrapper
             {
                 Type = t,
-                Value = (int)(EnTypeOperation)t,
+                Value = (int)t,
                 Name = t.GetAttribute<DisplayAttribute>()?.Name ?? t.ToString(),
                 Description = t.GetAttribute<DisplayAttribute>()?.Description
 
@@ -182,7 +182,7 @@ namespace TorsaRix.Helpers
             return GetArrayMoneyOperation().Select(t => new EnWrapper
             {
                 Type = t,
-                Value = (int)(EnTypeOperation)t,
+                Value = (int)t,
                 Name = t.GetAttribute<DisplayAttribute>()?.Name ?? t.ToString(),
                 Description = t.GetAttribute<DisplayAttribute>()?.Description
 
@@ -210,7 +210,7 @@ namespace TorsaRix.Helpers
             return GetArrayNonCashSalaryOperation().Select(t => new EnWrapper
             {
                 Type = t,
-                Value = (int)(EnTypeOperation)t,
+                Value = (int)t,
                 Name = t.GetAttribute<DisplayAttribute>()?.Name ?? t.ToString(),
                 Description = t.GetAttribute<DisplayAttribute>()?.Description
 

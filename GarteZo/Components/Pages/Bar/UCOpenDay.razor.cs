@@ -28,7 +28,7 @@ public partial class UCOpenDay : IDisposable
     /// Stored as object because the shift combo binds to the Value field of the EnWrapper list; it
     /// is converted back to EnWorkHours when saving.
     /// </summary>
-    private object selectedHours = (EnWorkHours)13;
+    private object selectedHours = EnWorkHours.A13;
     private List<EnWrapper> listHours;
 
     private Staff staff;

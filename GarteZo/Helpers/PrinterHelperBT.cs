@@ -396,19 +396,19 @@ namespace GarteZo.Helpers
         /// </summary>
         public static string CreateTextForPrinter(RecieptModel recieptModel)
         {
-            bool cache = recieptModel.Total == 0;
-            string n = "\r\n";
+            bool isCashback = recieptModel.Total == 0;
+            string newLine = "\r\n";
             string text = String.Empty;
 
             // The receipt carries the time it was printed, not a time stored on the receipt model.
-            text += (DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString()) + n;
+            text += (DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString()) + newLine;
 
             if (recieptModel.Clients != null)
             {
-                text += recieptModel.Clients.Phone + n;
+                text += recieptModel.Clients.Phone + newLine;
             }
 
-            if (cache)
+            if (isCashback)
             {
                 text += "Оплата: кэшбэк";
             }
@@ -417,44 +417,42 @@ namespace GarteZo.Helpers
                 text += recieptModel.IsCard ? "Оплата: карта" : "Оплата: наличные";
             }
 
-            text += n;
-            text += "-----------------------" + (n);
+            text += newLine;
+            text += "-----------------------" + newLine;
 
             int count = 1;
 
-            foreach (var itemd in recieptModel.ListGoods)
+            foreach (var goods in recieptModel.ListGoods)
             {
-                decimal sum = itemd.Price;
+                decimal sum = goods.Price;
 
-                if (cache)
+                if (isCashback)
                 {
                     sum = 0;
                 }
 
-                text += $"{count.ToString()}.{itemd.Name} {n}";
+                text += $"{count}.{goods.Name} {newLine}";
                 // Each item is always printed as a quantity of 1. Amounts have two decimals after a
                 // point, so 47.5 prints as 47.50.
-                text += string.Create(CultureInfo.InvariantCulture, $"   1 шт. x {sum:0.00} ={sum:0.00} руб.{n}");
+                text += string.Create(CultureInfo.InvariantCulture, $"   1 шт. x {sum:0.00} ={sum:0.00} руб.{newLine}");
 
-                if (itemd.Sugar != 0)
+                if (goods.Sugar != 0)
                 {
-                    text += $"   Сахар:  {itemd.Sugar} {n}";
+                    text += $"   Сахар:  {goods.Sugar} {newLine}";
                 }
 
-                if (!String.IsNullOrEmpty(itemd.Syrop))
+                if (!String.IsNullOrEmpty(goods.Syrop))
                 {
-                    text += "   Сироп:  " + itemd.Syrop + " " + n;
+                    text += "   Сироп:  " + goods.Syrop + " " + newLine;
                 }
 
                 count++;
             }
 
-            text += "-----------------------" + (n);
+            text += "-----------------------" + newLine;
             text += string.Create(CultureInfo.InvariantCulture, $"ВСЕГО:               {recieptModel.Total:0.00} руб.");
 
-            string space = GetSpaceDownString();
-
-            return text + space;
+            return text + GetSpaceDownString();
         }
         /// <summary>
         /// Adds blank lines so the paper feeds out past the cutter. It always returns at least one

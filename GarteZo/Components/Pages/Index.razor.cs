@@ -105,8 +105,8 @@ namespace GarteZo.Components.Pages
         {
             if (DeviceInfo.Platform == DevicePlatform.WinUI)
                 return "Windows " + System.Environment.MachineName;
-            var parts = $"{DeviceInfo.Manufacturer} {DeviceInfo.Model}".Trim();
-            return string.IsNullOrEmpty(parts) ? "Galsaren" : parts;
+            var deviceName = $"{DeviceInfo.Manufacturer} {DeviceInfo.Model}".Trim();
+            return string.IsNullOrEmpty(deviceName) ? "Galsaren" : deviceName;
         }
 
         /// <summary>
@@ -174,15 +174,15 @@ namespace GarteZo.Components.Pages
         /// </summary>
         private async Task ContinueAfterServerReadyAsync()
         {
-            var lcount = 0;
+            var goodsImageCount = 0;
             // A separate short-lived unit of work is used for the count, so uowL is not touched by
             // it.
             using (var unitOfWork = ConnectionHelper.GetLocalUnitOfWork())
             {
-                lcount = Convert.ToInt32(unitOfWork.ExecuteScalar("SELECT COUNT(*) FROM GoodsImage"));
+                goodsImageCount = Convert.ToInt32(unitOfWork.ExecuteScalar("SELECT COUNT(*) FROM GoodsImage"));
             }
 
-            if (lcount != 0)
+            if (goodsImageCount != 0)
             {
                 GoToSale();
                 return;
@@ -296,7 +296,7 @@ namespace GarteZo.Components.Pages
 
             builder.OpenComponent<DxPopup>(9);
             builder.AddComponentParameter(10, "HeaderText", L["Index_HeaderConnectGalsaren"].Value);
-            builder.AddComponentParameter(11, "SizeMode", (SizeMode?)SizeMode.Large);
+            builder.AddComponentParameter(11, "SizeMode", SizeMode.Large);
             builder.AddComponentParameter(12, "AllowDrag", true);
             builder.AddComponentParameter(13, "Visible", showPairingModal);
             // Both popups cannot be dismissed. They close only when the flow sets their flag to
@@ -311,7 +311,7 @@ namespace GarteZo.Components.Pages
 
             builder.OpenComponent<DxPopup>(20);
             builder.AddComponentParameter(21, "HeaderText", L["Index_HeaderWorkPoint"].Value);
-            builder.AddComponentParameter(22, "SizeMode", (SizeMode?)SizeMode.Large);
+            builder.AddComponentParameter(22, "SizeMode", SizeMode.Large);
             builder.AddComponentParameter(23, "AllowDrag", true);
             builder.AddComponentParameter(24, "Visible", showBarModal);
             builder.AddComponentParameter(25, "CloseOnOutsideClick", false);
@@ -345,7 +345,7 @@ namespace GarteZo.Components.Pages
             }
 
             body.OpenComponent<DxFormLayout>(9);
-            body.AddComponentParameter(10, "SizeMode", (SizeMode?)SizeMode.Large);
+            body.AddComponentParameter(10, "SizeMode", SizeMode.Large);
             body.AddComponentParameter(11, "ChildContent", (RenderFragment)(layout =>
             {
                 layout.OpenComponent<DxFormLayoutItem>(0);
@@ -396,7 +396,7 @@ namespace GarteZo.Components.Pages
             body.CloseElement();
 
             body.OpenComponent<DxFormLayout>(5);
-            body.AddComponentParameter(6, "SizeMode", (SizeMode?)SizeMode.Large);
+            body.AddComponentParameter(6, "SizeMode", SizeMode.Large);
             body.AddComponentParameter(7, "ChildContent", (RenderFragment)(layout =>
             {
                 layout.OpenComponent<DxFormLayoutItem>(0);

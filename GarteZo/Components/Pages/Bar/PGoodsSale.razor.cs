@@ -259,8 +259,8 @@ namespace GarteZo.Components.Pages.Bar
             bool isCashBackItem = goodsPrice.Goods.IsCashBack;
             // Only the time of day is kept. For example, 14:30:00 gives TotalHours 14.5, which is
             // compared against the promotion's From and To.
-            var cDateTime = new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
-            var currentTotalHours = cDateTime.TotalHours;
+            var timeOfDay = new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+            var currentTotalHours = timeOfDay.TotalHours;
             bool isHappyHourItem = false;
 
             if (CommonAppHelper.IsHappyHoursEnabled)
@@ -320,12 +320,12 @@ namespace GarteZo.Components.Pages.Bar
             // otherwise not-found is shown.
             if (!string.IsNullOrWhiteSpace(phone))
             {
-                var XPQuser = new XPCollection<Clients>(uow, CriteriaOperator.FromLambda<Clients>(y => y.Phone == phone));
-                if (XPQuser.Count == 1)
+                var xpcClients = new XPCollection<Clients>(uow, CriteriaOperator.FromLambda<Clients>(y => y.Phone == phone));
+                if (xpcClients.Count == 1)
                 {
-                    clients = XPQuser.FirstOrDefault();
+                    clients = xpcClients.FirstOrDefault();
                     // Loads the cashback balance and recommendations for the found client.
-                    await OpenAiPopup(clients.Oid);
+                    await LoadCashbackAndAiRecommendation(clients.Oid);
                 }
                 else
                 {
@@ -450,8 +450,7 @@ namespace GarteZo.Components.Pages.Bar
                             // Accrual counts only cashback-eligible lines at the configured
                             // percentage. For example, eligible lines of 200 and 150 at 5 percent
                             // accrue 17.5.
-                            var cashbackSum = lstGoodsSaleModel.Where(x => x.IsCashBack).Sum(x => x.Price) * cashbackPercent / 100;
-                            cashBack.Sum = cashbackSum;
+                            cashBack.Sum = lstGoodsSaleModel.Where(x => x.IsCashBack).Sum(x => x.Price) * cashbackPercent / 100;
                         }
                     }
 
@@ -504,15 +503,15 @@ namespace GarteZo.Components.Pages.Bar
 
             try
             {
-                var (isHasDifferences, addUpdateOid) = await Task.Run(ImportHelper.GetAllBaseTableFromSQLServer);
-                // The catalogue is reloaded only when the import reports no differences but
-                // changed records exist. The changed keys are shown in the toast.
-                if (!isHasDifferences && addUpdateOid.Count > 0)
+                var (error, newItems) = await Task.Run(ImportHelper.GetAllBaseTableFromSQLServer);
+                // The catalogue is reloaded only when the import succeeds and brings new goods.
+                // Their names are shown in the toast.
+                if (!error && newItems.Count > 0)
                 {
                     (uow as Session)?.DropIdentityMap();
                     LoadGoodsCatalogCollections();
                     toastTitle = String.Empty;
-                    foreach (var item in addUpdateOid)
+                    foreach (var item in newItems)
                         toastTitle = $"{toastTitle}{item}{Environment.NewLine}";
                     await InvokeAsync(StateHasChanged);
                     dxToast.Show();
@@ -538,10 +537,10 @@ namespace GarteZo.Components.Pages.Bar
             }
         }
 
-        private async Task ShowHelp(object obj)
+        private async Task ShowHelp(object item)
         {
-            if (obj is GoodsPrice goodsPrice) selectedGoods = goodsPrice.Goods;
-            else if (obj is GoodsSaleSpecification goodsSaleSpecification) selectedGoods = goodsSaleSpecification.Goods;
+            if (item is GoodsPrice goodsPrice) selectedGoods = goodsPrice.Goods;
+            else if (item is GoodsSaleSpecification goodsSaleSpecification) selectedGoods = goodsSaleSpecification.Goods;
             isHelpShow = selectedGoods?.GoodsImage?.Image is not null;
             await InvokeAsync(StateHasChanged);
         }
@@ -745,7 +744,7 @@ namespace GarteZo.Components.Pages.Bar
                     clients = uow.FindObject<Clients>(CriteriaOperator.Parse("Phone == ?", phoneFinal));
                     if (clients is not null)
                     {
-                        await OpenAiPopup(clients.Oid);
+                        await LoadCashbackAndAiRecommendation(clients.Oid);
                     }
                 }
                 else
@@ -765,14 +764,13 @@ namespace GarteZo.Components.Pages.Bar
 
         }
 
-        private async Task OpenAiPopup(int clientsOid)
+        private async Task LoadCashbackAndAiRecommendation(int clientsOid)
         {
             try
             {
                 // The balance is fetched by the current client's phone. If it fails, the balance
                 // shows empty instead of blocking the sale.
-                var cashback = await CoreServiceApiClients.GetCashbackByPhone(clients.Phone, CommonAppHelper.UserId);
-                sumCashBack = cashback;
+                sumCashBack = await CoreServiceApiClients.GetCashbackByPhone(clients.Phone, CommonAppHelper.UserId);
                 StateHasChanged();
             }
             catch
@@ -793,8 +791,7 @@ namespace GarteZo.Components.Pages.Bar
                 using var req = CoreServiceApi.CreateRequest(HttpMethod.Get, requestUrl);
                 using var resp = await CoreServiceApi.HttpLongTime.SendAsync(req).ConfigureAwait(false);
                 resp.EnsureSuccessStatusCode();
-                var json = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
-                aiResponse = json;
+                aiResponse = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
             catch
             {
@@ -842,8 +839,7 @@ namespace GarteZo.Components.Pages.Bar
             }
             // Group colours are inserted into the style unchanged, and the icon text is forced
             // white.
-            var c = color!;
-            return $"background-color: {c} !important; color: #fff !important;";
+            return $"background-color: {color} !important; color: #fff !important;";
         }
 
         private static string CssGetGroupColorClass(GoodsPrice? goodsPrice)

@@ -88,7 +88,7 @@ namespace GarteZo.Components.Pages.Bar
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<DxPopup>(0);
-            builder.AddComponentParameter(1, "SizeMode", (SizeMode?)SizeMode.Medium);
+            builder.AddComponentParameter(1, "SizeMode", SizeMode.Medium);
             builder.AddComponentParameter(2, "AllowDrag", true);
             builder.AddComponentParameter(3, "Visible", isPopupVisible);
             builder.AddComponentParameter(4, "CloseOnOutsideClick", false);
@@ -114,7 +114,7 @@ namespace GarteZo.Components.Pages.Bar
         private void BuildBarNamePopupBody(RenderTreeBuilder builder)
         {
             builder.OpenComponent<DxFormLayout>(0);
-            builder.AddComponentParameter(1, "SizeMode", (SizeMode?)SizeMode.Medium);
+            builder.AddComponentParameter(1, "SizeMode", SizeMode.Medium);
             builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(layout =>
                 AddFormLayoutGroup(layout, 0, L["Settings_DeviceBindingCaption"], group =>
                 {
@@ -148,7 +148,7 @@ namespace GarteZo.Components.Pages.Bar
             builder.AddAttribute(1, "class", "settings-page");
             builder.AddAttribute(2, "style", SettingsActionButtonsCssVars);
             builder.OpenComponent<DxFormLayout>(3);
-            builder.AddComponentParameter(4, "SizeMode", (SizeMode?)SizeMode.Medium);
+            builder.AddComponentParameter(4, "SizeMode", SizeMode.Medium);
             builder.AddComponentParameter(5, "ChildContent", (RenderFragment)(layout =>
             {
                 AddFormLayoutGroup(layout, 0, L["Settings_InterfaceGroupCaption"], BuildInterfaceGroup);
@@ -462,7 +462,7 @@ namespace GarteZo.Components.Pages.Bar
         /// </summary>
         async Task ResetDatabase()
         {
-            var token = await dialogService.ConfirmAsync(
+            var confirmed = await dialogService.ConfirmAsync(
                 new MessageBoxOptions
                 {
                     Text = L["Dialog_ResetConfirm"],
@@ -475,7 +475,7 @@ namespace GarteZo.Components.Pages.Bar
                     CssClass = "my-messagebox"
                 });
 
-            if (token == true)
+            if (confirmed == true)
             {
                 DevicePairingStorage.Clear();
                 // A separate short-lived unit of work runs the deletes. The workplace list is then
@@ -613,12 +613,12 @@ namespace GarteZo.Components.Pages.Bar
             await InvokeAsync(StateHasChanged);
             // The short delay gives the loading panel time to appear before the import starts.
             await Task.Delay(100);
-            var (error, errorString) = await ImportHelper.GetAllBaseTableFromSQLServer();
+            var (error, messages) = await ImportHelper.GetAllBaseTableFromSQLServer();
             isLoadingPanelVisible = false;
             await InvokeAsync(StateHasChanged);
 
             // Only the first error message from the import is shown.
-            if (error) { await CommonAppHelper.MessageBoxInfo(dialogService, errorString.FirstOrDefault()); }
+            if (error) { await CommonAppHelper.MessageBoxInfo(dialogService, messages.FirstOrDefault()); }
         }
 
         #region Работа с BD

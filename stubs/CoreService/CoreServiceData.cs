@@ -161,7 +161,7 @@ public sealed class CoreServiceData
         var promotions = Seed.ActionHappyHours.Where(x => x.IsActive && x.ListActionGoodsGroup.Contains(goods.GoodsGroupOid)
             && x.ListActionBarName.Contains(sale.BarNameOid)).ToList();
         // EnDayOfWeek counts Monday 1 … Sunday 7, All 0.
-        var day = sale.Date.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)sale.Date.DayOfWeek;
+        var day = sale.Date.DayOfWeek == DayOfWeek.Sunday ? (int)EnDayOfWeek.Sunday : (int)sale.Date.DayOfWeek;
         var promotion = promotions.FirstOrDefault(x => (x.DayOfWeek == EnDayOfWeek.All || (int)x.DayOfWeek == day)
             && sale.Date.TimeOfDay.TotalHours >= x.From && sale.Date.TimeOfDay.TotalHours <= x.To) ?? promotions.FirstOrDefault();
         return promotion?.IsCashBack ?? true;

@@ -73,7 +73,7 @@ public static class CoreServiceHost
         }
         string Stamp(DateTime value) => value.ToString(CoreServiceData.DateUpdateFormat, CultureInfo.InvariantCulture);
 
-        // E19: a seeded code gives the tenant; the code is compared without spaces and dashes.
+        // A seeded code gives the tenant; the code is compared without spaces and dashes.
         app.MapPost("/api/device/pair/claim", (PairClaimRequest request) =>
         {
             var code = new string((request.Code ?? "").Where(c => !char.IsWhiteSpace(c) && c != '-').ToArray());
@@ -83,10 +83,10 @@ public static class CoreServiceHost
             return Results.Json(new DevicePairClaimResult { Success = true, UserId = seed.UserId });
         });
 
-        // E20: the tenant's global settings.
+        // The tenant's global settings.
         app.MapGet("/api/settings/list", (string? userId) => Deny(userId) ?? Results.Json(seed.Settings));
 
-        // E1–E7: catalogue imports.
+        // Catalogue imports.
         app.MapGet("/api/import/basecatalog", (string? table, string? dateUpdate, string? userId) =>
         {
             List<BaseCatalogDTO>? list = table switch
@@ -124,7 +124,7 @@ public static class CoreServiceHost
                 .Select(x => new GoodsImageDTO { Oid = x.Row.Oid, Goods = x.Row.Goods, Hex = CoreServiceData.DocxHex(x.Row.Text), DateUpdate = Stamp(x.Date) })));
         app.MapGet("/api/import/actionhappyhours", (string? userId) => Import(userId, null, _ => seed.ActionHappyHours));
 
-        // E8–E11, E17: exports. A valid record is kept and answered 200.
+        // Exports. A valid record is kept and answered 200.
         bool KnownBar(int oid) => seed.BarName.Any(x => x.Oid == oid);
         IResult Store<T>(string? userId, T? dto, Func<T, bool> valid, string required, Action<T> add) where T : class
         {
@@ -144,7 +144,7 @@ public static class CoreServiceHost
         app.MapPost("/api/worktime/add", (WorkTimeRequest request) => Store(request.UserId, request.WorkTimeDTO,
             x => KnownBar(x.BarNameOid) && seed.Staff.Any(s => s.Oid == x.StaffOid), "A shift of known staff at a known bar is required.", data.AddWorkTime));
 
-        // E12–E15: today's journals and removal by LocalGuid.
+        // Today's journals and removal by LocalGuid.
         app.MapGet("/api/money/list", (int barNameOid, string? userId) => Deny(userId) ?? Results.Json(data.TodayMoney(barNameOid)));
         app.MapDelete("/api/money/remove/{localGuid:guid}", (Guid localGuid, string? userId) =>
             Deny(userId) ?? (data.Remove(data.Money, x => x.LocalGuid, localGuid) ? Results.Ok() : NotFound("No such operation.")));
@@ -152,19 +152,19 @@ public static class CoreServiceHost
         app.MapDelete("/api/worktime/remove/{localGuid:guid}", (Guid localGuid, string? userId) =>
             Deny(userId) ?? (data.Remove(data.WorkTimes, x => x.LocalGuid, localGuid) ? Results.Ok() : NotFound("No such shift.")));
 
-        // E16–E17: components and goods receipts.
+        // Components and goods receipts.
         app.MapGet("/api/components/get", (string? userId) => Deny(userId) ?? Results.Json(
             seed.Components.OrderBy(x => x.Name).Select(x => new ComponentDTO { Oid = x.Oid, ComponentGroupOid = x.ComponentGroupOid, Name = x.Name })));
         app.MapPost("/api/components/save", (ComponentInvoiceOperationDTO request) => Store(request.UserId, request,
             x => KnownBar(x.BarNameOid) && x.ListComponentDTO is { Count: > 0 } lines && lines.All(l => seed.Components.Any(c => c.Oid == l.Oid)),
             "A receipt of known components for a known bar is required.", x => data.Locked(() => { data.ComponentInvoices.Add(x); return 0; })));
 
-        // E18: plain text advice for the guest.
+        // Plain text advice for the guest.
         app.MapGet("/api/ai/recommendation", (int clientsOid, string? userId) =>
             Deny(userId) ?? (data.Locked(() => seed.Clients.FirstOrDefault(x => x.Oid == clientsOid)) is { } client
                 ? Plain(data.Recommendation(client)) : NotFound("Гость не найден.")));
 
-        // E21–E23: guests.
+        // Guests.
         app.MapPost("/api/clients/add", (ClientsRequest request) =>
         {
             if (Deny(request.UserId) is { } denied)
@@ -186,7 +186,7 @@ public static class CoreServiceHost
             return Results.NoContent();
         });
 
-        // E24: Telegram messages are recorded (log file and memory), not sent.
+        // Telegram messages are recorded (log file and memory), not sent.
         app.MapPost("/api/telegram/send", (TelegramMessageRequest request) =>
         {
             if (Deny(request.UserId) is { } denied)

@@ -6,12 +6,9 @@ namespace Microsoft.UI.Xaml
     /// </summary>
     public class Window
     {
-        /// <summary>True once the window has been brought to the foreground.</summary>
-        public bool IsActive { get; private set; }
-
+        /// <summary>Brings the window to the foreground: the stand-in has no screen, so nothing to do.</summary>
         public void Activate()
         {
-            IsActive = true;
         }
     }
 }

@@ -9,7 +9,7 @@ using TorsaRix.XPO;
 namespace GarteZo.Tests;
 
 /// <summary>
-/// Issue 13: the background export of sales, money operations, day closes and work times.
+/// The background export of sales, money operations, day closes and work times.
 /// </summary>
 [Collection("App")]
 public sealed class ExportJobTests(AppFixture app)
@@ -49,7 +49,7 @@ public sealed class ExportJobTests(AppFixture app)
                 var bar = uow.GetCurrentBarName();
                 var sale = new BaseOperation(uow) { BarName = bar, Date = DateTime.Now, Sum = 70, TypeOperation = EnTypeOperation.GoodsSale };
                 _ = new GoodsSaleSpecification(uow) { Goods = uow.GetObjectByKey<Goods>(3), Price = 70, BaseOperation = sale };
-                var money = new BaseOperation(uow) { BarName = bar, Date = DateTime.Now, TypeOperation = EnTypeOperation.MoneyInput, Staff = uow.GetObjectByKey<Staff>(1), Sum = 150, Note = "j13" };
+                var money = new BaseOperation(uow) { BarName = bar, Date = DateTime.Now, TypeOperation = EnTypeOperation.MoneyInput, Staff = uow.GetObjectByKey<Staff>(1), Sum = 150, Note = "export" };
                 _ = new WorkTime(uow) { BarName = bar, Date = DateTime.Today, Staff = uow.GetObjectByKey<Staff>(2), WorkHours = EnWorkHours.A13, LocalGuid = Guid.NewGuid() };
                 _ = new DayCloseOperation(uow) { Date = DateTime.Today, BarName = bar, SumCash = 1200, SumCard = 800, CoffeCountA = 345, CoffeCountADispose = 2 };
                 uow.CommitChanges();

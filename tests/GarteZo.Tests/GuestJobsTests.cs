@@ -7,7 +7,7 @@ using TorsaRix.XPO;
 namespace GarteZo.Tests;
 
 /// <summary>
-/// Issue 10: finding and adding guests, the discount, and paying with cashback after the Telegram
+/// Finding and adding guests, the discount, and paying with cashback after the Telegram
 /// code, through PGoodsSale with the app's services and the core-service stand-in.
 /// </summary>
 [Collection("App")]

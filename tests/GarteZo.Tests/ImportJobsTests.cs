@@ -16,7 +16,7 @@ using TorsaRix.XPO;
 namespace GarteZo.Tests;
 
 /// <summary>
-/// Issue 8: pairing, the work point and first import, the full reload, the reset, and the
+/// Pairing, the work point and first import, the full reload, the reset, and the
 /// incremental import rule they rest on.
 /// </summary>
 [Collection("App")]

@@ -101,7 +101,7 @@ internal sealed class SalePage : IDisposable
 }
 
 /// <summary>
-/// Issue 9: the catalogue, the cart, checkout with its receipt, export and catalogue refresh, the
+/// The catalogue, the cart, checkout with its receipt, export and catalogue refresh, the
 /// goods help and the audio audit, through PGoodsSale with the app's services.
 /// </summary>
 [Collection("App")]

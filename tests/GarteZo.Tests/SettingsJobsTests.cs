@@ -13,7 +13,7 @@ using TorsaRix.Enums;
 namespace GarteZo.Tests;
 
 /// <summary>
-/// Settings page, language, test print and the service menu (issue 12), through PSettings and
+/// Settings page, language, test print and the service menu, through PSettings and
 /// MainLayout with the app's services.
 /// </summary>
 [Collection("App")]
